@@ -10,26 +10,14 @@ namespace SolbeRia.XForms.PdfViewer
     /// Each Notify method raises the matching event, some after recomputing the view's position
     /// state.
     /// </summary>
-    public interface IDocumentView
+    public partial interface IDocumentView
     {
         IDocumentPositionTransformer Transformer { get; set; }
 
-        event EventHandler PositionsChanged;
-
-        event EventHandler ZoomStarted;
-        event EventHandler ZoomStopped;
         event EventHandler ZoomChanged;
 
-        event EventHandler MoveStarted;
-        event EventHandler MoveStopped;
         event EventHandler Moved;
 
-        event EventHandler DocumentLoaded;
-        event EventHandler DocumentSourceChanged;
-        event EventHandler DocumentRendered;
-
-        event EventHandler<PointEventArgs> SingleTapped;
-        event EventHandler<PointEventArgs> LongTapped;
         event EventHandler<PointEventArgs> MoveTried;
         event EventHandler TouchUp;
 
@@ -367,7 +355,7 @@ namespace SolbeRia.XForms.PdfViewer
             {
                 if (oldValue is Point oldPt)
                 {
-                    if (Math.Round(oldPt.X, 2) == Math.Round(newPt.X, 2) && Math.Round(oldPt.Y, 2) == Math.Round(newPt.Y, 2))
+                    if (Math.Round(oldPt.X, 2) != Math.Round(newPt.X, 2) || Math.Round(oldPt.Y, 2) != Math.Round(newPt.Y, 2))
                     {
                         docView.Handler.SetCurrentReferencePoint(newPt);
                     }

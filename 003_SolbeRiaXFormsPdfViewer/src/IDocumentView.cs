@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace SolbeRia.XForms.PdfViewer
 {
-    public interface IDocumentView
+    public partial interface IDocumentView
     {
         /// <summary>
         /// Fires when the document was loaded.
