@@ -41,7 +41,7 @@ namespace SolbeRia.Annotations.CropRotate
 		{
 			foreach (TouchZone corner in Enum.GetValues(typeof(TouchZone)).Cast<TouchZone>().ToList())
 			{
-				if (corner == TouchZone.Global && (int) corner == 0)
+				if (corner == TouchZone.None || corner == TouchZone.Global)
 				{
 					continue;
 				}

@@ -170,9 +170,10 @@ namespace SolbeRia.Annotations.Horodatage
                 paint.TextSize = textSize;
 
                 var margin = GetMarginFromRect(_rect);
-                // The text is anchored by its baseline start at (right - margin, bottom - margin)
-                // of the current drawing area.
-                return paint.GetTextPath(_text, _rect.Right - margin, _rect.Bottom - margin);
+                // The text ends at (right - margin) on the baseline (bottom - margin) of the
+                // current drawing area; the path is laid out from its start, so its width is
+                // taken off.
+                return paint.GetTextPath(_text, _rect.Right - margin - paint.MeasureText(_text), _rect.Bottom - margin);
             }
         }
 

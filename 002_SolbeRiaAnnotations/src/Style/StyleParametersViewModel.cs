@@ -226,7 +226,7 @@ namespace SolbeRia.Annotations.Style
             SelectGlobalColorCommand = new MutexCommand<SKColor>(color => SelectColors(globalColor: color));
             SelectTextBackgroundColorCommand = new MutexCommand<SKColor>(color => SelectColors(backgroundColor: color));
 
-            ToggleParametersCommand = new MutexCommand(() => ToggleParameters(), () => _annotationsVM.CurrentTool != AnnotationToolType.Selection);
+            ToggleParametersCommand = new MutexCommand(() => ToggleParameters(), () => _annotationsVM.CurrentTool != AnnotationToolType.Hand);
 
             InternalColors = StyleParameters.AvailableColors.Select(c => new AnnotationColorToolViewModel(c, SelectInternalColorCommand)).ToList();
             ExternalColors = StyleParameters.AvailableColors.Select(c => new AnnotationColorToolViewModel(c, SelectExternalColorCommand)).ToList();

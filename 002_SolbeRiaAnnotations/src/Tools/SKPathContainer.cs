@@ -370,7 +370,7 @@ namespace SolbeRia.Annotations.Tools
                 // both directions, and never for text.
                 if (!AnnotationToolTypeExtensions.IsTextTool(Tool) && pathRect.Width > 150 && pathRect.Height > 150)
                 {
-                    _manipulationContour.Path.AddPath(PathContainerHelper.GetArrowsPathForManipulation(showDialer: true), pathRect.MidX, pathRect.MidY, SKPathAddMode.Append);
+                    _manipulationContour.Path.AddPath(PathContainerHelper.GetArrowsPathForManipulation(needRotationArrows: true), pathRect.MidX, pathRect.MidY, SKPathAddMode.Append);
                 }
 
                 if (!AnnotationToolTypeExtensions.IsStraighTool(Tool))
