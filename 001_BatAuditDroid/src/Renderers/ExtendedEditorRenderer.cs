@@ -10,6 +10,8 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using BatAudit.Utils;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.ExtendedEditor), typeof(BatAudit.Droid.Renderers.ExtendedEditorRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

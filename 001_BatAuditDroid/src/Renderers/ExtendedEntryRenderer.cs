@@ -11,6 +11,8 @@ using Extended = BatAudit.SDK.Controls;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.ExtendedEntry), typeof(BatAudit.Droid.Renderers.ExtendedEntryRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

@@ -5,6 +5,8 @@ using BatAudit.SDK.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.ExtendedFrame), typeof(BatAudit.Droid.Renderers.ExtendedFrameRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using BatAudit.Droid.SDK;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.InteractiveBoxView), typeof(BatAudit.Droid.Renderers.InteractiveBoxViewRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

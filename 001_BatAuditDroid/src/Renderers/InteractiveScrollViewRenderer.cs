@@ -6,6 +6,8 @@ using BatAudit.Droid.SDK;
 using Xamarin.Forms;
 using System;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.InteractiveScrollView), typeof(BatAudit.Droid.Renderers.InteractiveScrollViewRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

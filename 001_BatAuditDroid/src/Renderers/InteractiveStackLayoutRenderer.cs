@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using BatAudit.Droid.SDK;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.StackLayout), typeof(BatAudit.Droid.Renderers.InteractiveStackLayoutRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

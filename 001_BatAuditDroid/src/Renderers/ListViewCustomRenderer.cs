@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using System;
 using Android.OS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(BatAudit.Droid.Renderers.ListViewCustomRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     public class ListViewCustomRenderer : ListViewRenderer

@@ -7,6 +7,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Orientation = Android.Widget.Orientation;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(BatAudit.Droid.Renderers.PickerCustomRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

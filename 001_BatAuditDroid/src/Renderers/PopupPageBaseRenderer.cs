@@ -7,8 +7,11 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Point = Android.Graphics.Point;
+using Rect = Android.Graphics.Rect;
 using WindowManagerFlags = Android.Views.WindowManagerFlags;
 
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Rg.Plugins.Popup.Pages.PopupPage), typeof(BatAudit.Droid.Renderers.PopupPageBaseRenderer))]
 
 namespace BatAudit.Droid.Renderers
 {

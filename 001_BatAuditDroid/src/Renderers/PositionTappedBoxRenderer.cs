@@ -4,6 +4,8 @@ using BatAudit.SDK.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.PositionTappedBox), typeof(BatAudit.Droid.Renderers.PositionTappedBoxRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

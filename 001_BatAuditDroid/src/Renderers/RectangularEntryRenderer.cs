@@ -5,6 +5,8 @@ using Android.Graphics;
 using BatAudit.SDK.Controls;
 using BatAudit.Utils;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(BatAudit.SDK.Controls.RectangularEntry), typeof(BatAudit.Droid.Renderers.RectangularEntryRenderer))]
+
 namespace BatAudit.Droid.Renderers
 {
     /// <summary>

@@ -4,6 +4,7 @@ using BatAudit.SDK.Controls;
 using Xamarin.Forms;
 
 using AAViews = Android.Views;
+using SwipeDirection = BatAudit.SDK.Controls.SwipeDirection;
 
 namespace BatAudit.Droid.SDK
 {

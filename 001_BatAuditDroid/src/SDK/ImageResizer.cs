@@ -3,6 +3,8 @@ using Android.Graphics;
 using System.Threading.Tasks;
 using BatAudit.SDK.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatAudit.Droid.SDK.ImageResizer))]
+
 namespace BatAudit.Droid.SDK
 {
     /// <summary>

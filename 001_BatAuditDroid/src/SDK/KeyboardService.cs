@@ -7,6 +7,8 @@ using BatAudit.SDK.Utils;
 using Xamarin.Forms;
 using AApp = Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatAudit.Droid.SDK.KeyboardService))]
+
 namespace BatAudit.Droid.SDK
 {
     /// <summary>

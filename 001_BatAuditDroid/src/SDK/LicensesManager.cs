@@ -1,5 +1,4 @@
 using BatAudit.Droid.com.solberia.licenses;
-using BatAudit.SDK.Crashes;
 using BatAudit.SDK.Licenses;
 using BatAudit.Utils;
 using System;
@@ -7,6 +6,8 @@ using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using AApp = Android.App;
+
+[assembly: Xamarin.Forms.Dependency(typeof(BatAudit.Droid.SDK.LicensesManager))]
 
 namespace BatAudit.Droid.SDK
 {

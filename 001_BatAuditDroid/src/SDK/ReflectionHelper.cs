@@ -1,6 +1,8 @@
 using BatAudit.SDK.Utils;
 using System.Reflection;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatAudit.Droid.SDK.ReflectionHelper))]
+
 namespace BatAudit.Droid.SDK
 {
     public class ReflectionHelper : IReflectionHelper

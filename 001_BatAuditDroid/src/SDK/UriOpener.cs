@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using AApp = Android.App;
 using Uri = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatAudit.Droid.SDK.UriOpener))]
+
 namespace BatAudit.Droid.SDK
 {
     /// <summary>
