@@ -1,6 +1,6 @@
 // The host's part of the start: launches the manifest's launcher activity as Android would,
 // prints the renderer made for each control, then sends a fling and a tap through the
-// interactive box's renderer.
+// interactive box's renderer, and checks a licence of its own serial number.
 using System;
 using System.IO;
 using System.Linq;
@@ -30,3 +30,6 @@ boxView.DispatchTouchEvent(MotionEvent.Obtain(0, 50, MotionEventActions.Move, 40
 boxView.DispatchTouchEvent(MotionEvent.Obtain(0, 100, MotionEventActions.Up, 300, 200, 0));
 boxView.DispatchTouchEvent(MotionEvent.Obtain(200, 200, MotionEventActions.Down, 120, 80, 0));
 boxView.DispatchTouchEvent(MotionEvent.Obtain(200, 260, MotionEventActions.Up, 122, 81, 0));
+
+bool licensed = await DependencyService.Get<BatAudit.SDK.Licenses.LicensesManagerBase>().CheckLicenseAsync("SN-HOST-0001");
+Console.WriteLine($"licence SN-HOST-0001: {(licensed ? "granted" : "refused")}, saved: {File.Exists(BatAudit.SDK.Licenses.LicensesManagerBase.LicenseFilePath)}");
