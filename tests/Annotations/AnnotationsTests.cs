@@ -150,21 +150,19 @@ namespace Tests.Annotations
             vm.UndoCommand.Execute(null);
             Assert.True(rect.Matrix.IsIdentity);
 
-            // Style: a change made while the panel is open, recorded when it closes.
-            board.Stroke((200, 150), (200, 150));
-            vm.Style.ToggleParametersCommand.Execute(null);
-            vm.Style.SelectGlobalColorCommand.Execute(SKColors.Green);
-            vm.Style.ToggleParametersCommand.Execute(null);
-            Assert.Equal(SKColors.Green, rect.ExternalColor);
-            vm.UndoCommand.Execute(null);
-            Assert.Equal(SKColors.Red, rect.ExternalColor);
-
-            // Text
+            // Text, then style: a change made while the panel is open, recorded when it closes.
             vm.CurrentTool = AnnotationToolType.Text;
             board.Stroke((100, 400), (100, 400));
             vm.SetText("first");
             vm.SetText("second");
             var text = (TextSKPathContainer)vm.SelectedPath;
+            Assert.True(vm.Style.ToggleParametersCommand.CanExecute(null));
+            vm.Style.ToggleParametersCommand.Execute(null);
+            vm.Style.SelectGlobalColorCommand.Execute(SKColors.Green);
+            vm.Style.ToggleParametersCommand.Execute(null);
+            Assert.Equal(SKColors.Green, text.InternalColor);
+            vm.UndoCommand.Execute(null);
+            Assert.Equal(SKColors.Red, text.InternalColor);
             vm.UndoCommand.Execute(null);
             Assert.Equal("first", text.Text);
 
@@ -192,8 +190,8 @@ namespace Tests.Annotations
         public void StyleChangeIsRecordedOnlyWhenItDiffers()
         {
             var board = new Board();
-            board.Draw(AnnotationToolType.Rectangle, (100, 100), (300, 200));
-            board.Stroke((200, 150), (200, 150));
+            board.Vm.CurrentTool = AnnotationToolType.Text;
+            board.Stroke((100, 100), (100, 100));
 
             board.Vm.Style.ToggleParametersCommand.Execute(null);
             board.Vm.Style.SelectGlobalColorCommand.Execute(SKColors.Red);
