@@ -17,6 +17,7 @@ namespace Android.App
     {
         private readonly Resources _resources = new Resources();
         private readonly InputMethodManager _inputMethodManager;
+        private readonly string _packageName;
 
         /// <summary>
         /// The running app's context.
@@ -25,15 +26,13 @@ namespace Android.App
 
         public Application(string packageName)
         {
-            PackageNameValue = packageName;
+            _packageName = packageName;
             _inputMethodManager = new InputMethodManager();
         }
 
-        private string PackageNameValue { get; }
-
         public override Resources Resources => _resources;
 
-        public override string PackageName => PackageNameValue;
+        public override string PackageName => _packageName;
 
         public override Context ApplicationContext => this;
 

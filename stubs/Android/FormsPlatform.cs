@@ -399,27 +399,17 @@ namespace Xamarin.Forms.Platform.Android
             => new global::Android.App.DatePickerDialog(Context, (s, e) => Element.Date = e.Date, year, month, day);
     }
 
-    public class ScrollViewRenderer : FrameLayout, IVisualElementRenderer
+    /// <summary>
+    /// Hands on its element changes in the non-generic form that scroll view renderers take.
+    /// </summary>
+    public class ScrollViewRenderer : VisualElementRenderer<ScrollView>
     {
         public ScrollViewRenderer(Context context) : base(context)
         {
         }
 
-        public VisualElement Element { get; private set; }
-
-        public AView View => this;
-
-        public void SetElement(VisualElement element)
-        {
-            VisualElement oldElement = Element;
-            Element = element;
-            if (element != null)
-            {
-                element.IsPlatformEnabled = true;
-                Platform.SetRenderer(element, this);
-            }
-            OnElementChanged(new VisualElementChangedEventArgs(oldElement, element));
-        }
+        protected override void OnElementChanged(ElementChangedEventArgs<ScrollView> e)
+            => OnElementChanged(new VisualElementChangedEventArgs(e.OldElement, e.NewElement));
 
         protected virtual void OnElementChanged(VisualElementChangedEventArgs e)
         {

@@ -2,6 +2,7 @@
 // platform's Forms.Init installs: the main thread is the caller, and the ticker is stepped by hand.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -52,16 +53,9 @@ namespace Stubs.FormsPlatform
         /// </summary>
         public static void EnablePlatform(Element root)
         {
-            foreach (Element element in root.Descendants())
+            foreach (VisualElement visual in new[] { root }.Concat(root.Descendants()).OfType<VisualElement>())
             {
-                if (element is VisualElement visual)
-                {
-                    visual.IsPlatformEnabled = true;
-                }
-            }
-            if (root is VisualElement rootVisual)
-            {
-                rootVisual.IsPlatformEnabled = true;
+                visual.IsPlatformEnabled = true;
             }
         }
 

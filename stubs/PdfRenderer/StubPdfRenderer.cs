@@ -17,7 +17,6 @@ namespace Stubs.PdfRenderer
         private Size _pageSize;
         private float _scale = 1;
         private Point _referencePoint;
-        private Size? _scaledSize;
 
         public bool IsMoveEnabled { get; private set; } = true;
 
@@ -73,7 +72,6 @@ namespace Stubs.PdfRenderer
             _pageSize = document.size;
             _scale = 1;
             _referencePoint = Point.Zero;
-            Reset();
             if (_view != null)
             {
                 _view.PageCount = document.pageCount;
@@ -88,7 +86,6 @@ namespace Stubs.PdfRenderer
         public Task UnloadDocAsync()
         {
             _pageSize = Size.Zero;
-            Reset();
             return Task.CompletedTask;
         }
 
@@ -104,7 +101,7 @@ namespace Stubs.PdfRenderer
 
         public Point GetCurrentReferencePoint() => _referencePoint;
 
-        public Size GetPDFCurrentSize() => _scaledSize ?? (_scaledSize = new Size(_pageSize.Width * _scale, _pageSize.Height * _scale)).Value;
+        public Size GetPDFCurrentSize() => new Size(_pageSize.Width * _scale, _pageSize.Height * _scale);
 
         public float GetPDFScale() => _scale;
 
@@ -122,7 +119,6 @@ namespace Stubs.PdfRenderer
         {
             _view?.NotifyZoomStart();
             _scale = scale;
-            Reset();
             _view?.NotifyZoomChanged();
             _view?.NotifyZoomStop();
         }
@@ -162,6 +158,10 @@ namespace Stubs.PdfRenderer
             documentY = size.Height != 0 ? (viewY + _referencePoint.Y) / size.Height : 0;
         }
 
-        public void Reset() => _scaledSize = null;
+        /// <summary>
+        /// Nothing to clear: positions are computed from the page size, scale and reference
+        /// point at each call.
+        /// </summary>
+        public void Reset() { }
     }
 }

@@ -190,14 +190,8 @@ namespace Tests.Droid
             var control = RendererOf<RectangularEntryRenderer>(Control<RectangularEntry>()).Control;
             Assert.Equal(Android.Graphics.Color.Transparent, control.BackgroundColor);
 
-            var editable = new RectangularEntry();
-            StubEditableCheck(editable);
-        }
-
-        private static void StubEditableCheck(RectangularEntry editable)
-        {
-            var renderer = (RectangularEntryRenderer)Platform.CreateRendererWithContext(editable, Activity);
-            Assert.Null(renderer.Control.BackgroundColor);
+            var editable = (RectangularEntryRenderer)Platform.CreateRendererWithContext(new RectangularEntry(), Activity);
+            Assert.Null(editable.Control.BackgroundColor);
         }
 
         [Fact]
