@@ -41,6 +41,7 @@ Console.WriteLine($"zoom: {exporter.GetCurrentZoomScale()}, pdf size: {exporter.
 
 documentView.TranslateXYView(0.25, 0);
 Console.WriteLine($"reference point after moving a quarter page: {exporter.GetCurrentReferencePoint()}");
+Console.WriteLine($"scalable layer: scale {scalableLayer.Scale}, translation {scalableLayer.TranslationX}, {scalableLayer.TranslationY}");
 
 view.SingleTapped += (s, e) => Console.WriteLine($"tap in document: {e.Point}");
 renderer.Tap(100, 200);

@@ -180,7 +180,7 @@ namespace Tests.PdfViewer
         }
 
         [Fact]
-        public async Task LayersShowOnceBoundsAreKnownAndHideWhileMoving()
+        public async Task LayersShowOnceBoundsAreKnownHideWhileMovingAndFollowThePlan()
         {
             var host = new Host();
             await host.LoadAsync(MakePdf());
@@ -198,9 +198,15 @@ namespace Tests.PdfViewer
             host.Document.NotifyMoveStop();
             Assert.True(host.HidableLayer.IsVisible);
 
-            host.View.CurrentReferencePoint = new Point(120, 40);
+            host.Renderer.Drag(-120, -40);
+            host.Renderer.Pinch(2);
+            Assert.Equal(new Point(120, 40), host.View.CurrentReferencePoint);
             Assert.Equal(-120f, host.CanvasLayer.Matrix.XTranslation);
             Assert.Equal(-40f, host.HidableLayer.TranslationY);
+            Assert.Equal(2, host.HidableLayer.Scale);
+
+            host.View.CurrentReferencePoint = new Point(30, 10);
+            Assert.Equal(new Point(30, 10), host.Renderer.GetCurrentReferencePoint());
         }
 
         [Fact]
