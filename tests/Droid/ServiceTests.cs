@@ -114,13 +114,13 @@ namespace Tests.Droid
         }
 
         [Fact]
-        public async Task CheckIsRefusedWithoutServiceAndForAnExpiredSavedLicence()
+        public async Task CheckIsRefusedWithoutServiceEvenForASavedUnexpiredLicence()
         {
             var manager = DependencyService.Get<LicensesManagerBase>();
             Assert.False(await manager.CheckLicenseAsync("SN-2026-0042"));
             Assert.False(File.Exists(_licenseFile));
 
-            File.WriteAllText(_licenseFile, "{\"SerialNumber\":\"SN-2026-0042\",\"ProductKey\":\"BatAudit\",\"Version\":3,\"LimitationDuree\":true,\"ExpirationDate\":\"2026-01-01T00:00:00Z\"}");
+            File.WriteAllText(_licenseFile, "{\"SerialNumber\":\"SN-2026-0042\",\"ProductKey\":\"BatAudit\",\"Version\":3,\"LimitationDuree\":true,\"ExpirationDate\":\"2099-01-01T00:00:00Z\"}");
             Assert.False(await manager.CheckLicenseAsync("SN-2026-0042"));
         }
     }

@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 namespace BatAudit.SDK.Licenses
 {
     /// <summary>
-    /// Checks the app's licence: the licence server decides when it answers, else the licence
-    /// saved at its last answer counts, and only until it expires.
+    /// Checks the app's licence: only the licence server's answer grants it; without the server
+    /// the check is refused.
     /// </summary>
     public abstract class LicensesManagerBase
     {
@@ -41,9 +41,12 @@ namespace BatAudit.SDK.Licenses
             SaveAndSetServiceTimeout();
             try
             {
-                SGLicense license = await CheckWebServicesAsync()
-                    ? await GetLicenseServerFileAsync(serialNumber)
-                    : await LoadLicenseInfosAsync();
+                if (!await CheckWebServicesAsync())
+                {
+                    return false;
+                }
+
+                SGLicense license = await GetLicenseServerFileAsync(serialNumber);
                 return license != null
                     && license.SerialNumber == serialNumber
                     && (!license.LimitationDuree || license.ExpirationDate > DateTime.UtcNow);
@@ -62,11 +65,6 @@ namespace BatAudit.SDK.Licenses
         {
             Directory.CreateDirectory(Path.GetDirectoryName(LicenseFilePath));
             await File.WriteAllTextAsync(LicenseFilePath, JsonSerializer.Serialize(license));
-        }
-
-        protected async Task<SGLicense> LoadLicenseInfosAsync()
-        {
-            return File.Exists(LicenseFilePath) ? JsonSerializer.Deserialize<SGLicense>(await File.ReadAllTextAsync(LicenseFilePath)) : null;
         }
     }
 }
