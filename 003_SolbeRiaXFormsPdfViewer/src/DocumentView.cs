@@ -304,14 +304,14 @@ namespace SolbeRia.XForms.PdfViewer
                 {
                     animationX = new Animation((v) =>
                     {
-                        docView.Handler.SetCurrentReferencePoint(new Point(v, newPt.Y));
+                        docView.Handler.SetCurrentReferencePoint(new Point(v, docView.Handler.GetCurrentReferencePoint().Y));
                     }, docView.CurrentReferencePoint.X, newPt.X, Easing.Linear);
                 }
                 if (newPt.Y != docView.CurrentReferencePoint.Y)
                 {
                     animationY = new Animation((v) =>
                     {
-                        docView.Handler.SetCurrentReferencePoint(new Point(newPt.X, v));
+                        docView.Handler.SetCurrentReferencePoint(new Point(docView.Handler.GetCurrentReferencePoint().X, v));
                     }, docView.CurrentReferencePoint.Y, newPt.Y, Easing.Linear);
                 }
 
@@ -666,7 +666,7 @@ namespace SolbeRia.XForms.PdfViewer
             {
                 // A view that is not yet laid out maps every point to (0, 0) instead of dividing
                 // by zero.
-                if (this.Width != 0 && this.Height != 0)
+                if (this.Width > 0 && this.Height > 0)
                 {
                     documentX = viewX / this.Width;
                     documentY = viewY / this.Height;

@@ -156,19 +156,17 @@ namespace Tests.PdfViewer
             host.Document.NotifyPositionChange();
             Assert.Equal(new Point(300, 0), host.Document.CurrentReferencePoint);
 
-            host.Document.ReferencePointToMoveTo = new Point(300, 100);
+            host.Document.ReferencePointToMoveTo = new Point(500, 100);
             StubPlatformServices.Ticker.Step(50);
-            double halfWay = host.Renderer.GetCurrentReferencePoint().Y;
-            Assert.InRange(halfWay, 1, 99);
+            Assert.Equal(new Point(400, 50), host.Renderer.GetCurrentReferencePoint());
             StubPlatformServices.Ticker.Step(60);
-            Assert.Equal(new Point(300, 100), host.Renderer.GetCurrentReferencePoint());
+            Assert.Equal(new Point(500, 100), host.Renderer.GetCurrentReferencePoint());
         }
 
         [Fact]
         public void PositionsAreFractionsOfTheViewWithoutATransformer()
         {
             var view = new DocumentView { IsPlatformEnabled = true };
-            view.Layout(new Rectangle(0, 0, 0, 0));
             view.TransformReversePosition(100, 300, out double x, out double y);
             Assert.Equal((0d, 0d), (x, y));
 
