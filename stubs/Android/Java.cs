@@ -63,7 +63,7 @@ namespace Android.Icu.Text
 {
     /// <summary>
     /// Formats with the pattern letters E (day name), M (month) and d (day), in the locale's
-    /// language.
+    /// language and the device's time zone.
     /// </summary>
     public class SimpleDateFormat : Java.Lang.Object
     {
@@ -78,7 +78,7 @@ namespace Android.Icu.Text
 
         public string Format(Java.Util.Date date)
         {
-            DateTime time = DateTimeOffset.FromUnixTimeMilliseconds(date.Time).UtcDateTime;
+            DateTime time = DateTimeOffset.FromUnixTimeMilliseconds(date.Time).LocalDateTime;
             string format = string.Join(" ", Regex.Matches(_pattern, "E+|M+|d+").Select(m => m.Value[0] == 'E' ? "ddd" : m.Value[0] == 'M' ? new string('M', Math.Min(m.Length, 4)) : "%d"));
             return time.ToString(format, new CultureInfo(_locale.Language));
         }

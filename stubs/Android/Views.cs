@@ -245,6 +245,7 @@ namespace Android.Views
         private ViewTreeObserver _viewTreeObserver;
         private float _downX;
         private float _downY;
+        private bool _hasPerformedLongPress;
         private Window _window;
 
         public View(Context context)
@@ -408,7 +409,8 @@ namespace Android.Views
         {
             var args = new LongClickEventArgs(true);
             LongClick?.Invoke(this, args);
-            return LongClick != null && args.Handled;
+            _hasPerformedLongPress = LongClick != null && args.Handled;
+            return _hasPerformedLongPress;
         }
 
         public bool StartDragAndDrop(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
@@ -448,7 +450,8 @@ namespace Android.Views
         }
 
         /// <summary>
-        /// A finger lifted where it went down clicks the view; a focusable view takes the focus.
+        /// A finger lifted where it went down clicks the view, unless a long click was performed
+        /// and handled meanwhile; a focusable view takes the focus.
         /// </summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
@@ -457,13 +460,17 @@ namespace Android.Views
                 case MotionEventActions.Down:
                     _downX = e.GetX();
                     _downY = e.GetY();
+                    _hasPerformedLongPress = false;
                     break;
                 case MotionEventActions.Up when Math.Abs(e.GetX() - _downX) < 24 && Math.Abs(e.GetY() - _downY) < 24:
                     if (Focusable)
                     {
                         RequestFocus();
                     }
-                    PerformClick();
+                    if (!_hasPerformedLongPress)
+                    {
+                        PerformClick();
+                    }
                     break;
             }
             return Click != null || LongClick != null || Focusable;

@@ -100,7 +100,20 @@ namespace Android.Widget
 
         public int MaxValue { get; set; }
 
-        public int Value { get; set; }
+        private int _value;
+
+        /// <summary>
+        /// Kept within MinValue..MaxValue: wrapped round when the wheel wraps, else clamped.
+        /// </summary>
+        public int Value
+        {
+            get => _value;
+            set
+            {
+                int count = MaxValue - MinValue + 1;
+                _value = WrapSelectorWheel ? MinValue + ((value - MinValue) % count + count) % count : Math.Clamp(value, MinValue, MaxValue);
+            }
+        }
 
         public bool WrapSelectorWheel { get; set; } = true;
 

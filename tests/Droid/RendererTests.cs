@@ -81,7 +81,7 @@ namespace Tests.Droid
             Send(view, MotionEventActions.Down, 120, 80);
             Send(view, MotionEventActions.Up, 122, 81, 60);
 
-            Assert.Equal(new[] { SwipeDirection.Right | SwipeDirection.Up, SwipeDirection.Up }, swipes.Select(s => s.Direction));
+            Assert.Equal(new[] { SwipeDirection.Left | SwipeDirection.Up, SwipeDirection.Up }, swipes.Select(s => s.Direction));
             Assert.All(swipes, s => Assert.Equal(new Xamarin.Forms.Point(500, 400), s.Point));
             Assert.Equal(new[] { new Xamarin.Forms.Point(122, 81) }, taps);
 
@@ -107,7 +107,7 @@ namespace Tests.Droid
             Assert.True(Send(scrollView, MotionEventActions.Down, 600, 500, 0));
             Assert.True(Send(scrollView, MotionEventActions.Up, 100, 500, 100));
 
-            Assert.Equal(new[] { SwipeDirection.Down, SwipeDirection.Right }, swipes);
+            Assert.Equal(new[] { SwipeDirection.Down, SwipeDirection.Left }, swipes);
         }
 
         [Fact]
@@ -226,8 +226,10 @@ namespace Tests.Droid
             Send(renderer, MotionEventActions.Down, 100, 100);
             Send(renderer, MotionEventActions.Up, 100, 100);
             button.IsDraggable = true;
+            Send(renderer, MotionEventActions.Down, 100, 100);
             renderer.PerformLongClick();
             Assert.True(button.LongPressed);
+            Send(renderer, MotionEventActions.Up, 100, 100);
             await Task.Delay(1300);
             Assert.Equal(new[] { "tap 1", "long 2", "confirmed 3" }, runs);
             Assert.False(button.LongPressed);
@@ -257,43 +259,61 @@ namespace Tests.Droid
         [Fact]
         public void DatePickerDialogSpeaksTheAppsLanguage()
         {
+            // A device east of UTC, where its midnight is still the day before in UTC.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Paris");
+            TimeZoneInfo.ClearCachedData();
             Translator.Language = "fr";
-            var picker = Control<Xamarin.Forms.DatePicker>();
-            picker.Date = new DateTime(2026, 12, 13);
-            var renderer = RendererOf<DatePickerTranslatedRenderer>(picker);
-            renderer.Control.PerformClick();
+            try
+            {
+                var picker = Control<Xamarin.Forms.DatePicker>();
+                picker.Date = new DateTime(2026, 3, 5);
+                var renderer = RendererOf<DatePickerTranslatedRenderer>(picker);
+                renderer.Control.PerformClick();
 
-            var dialog = Assert.IsType<AApp.DatePickerDialog>(AApp.Dialog.LastShown);
-            Assert.Equal(("Cancel", "OK"), (dialog.GetButton((int)Android.Content.DialogButtonType.Negative).Text, dialog.GetButton((int)Android.Content.DialogButtonType.Positive).Text));
-            var header = dialog.DatePicker.FindViewById<TextView>(Activity.Resources.GetIdentifier("date_picker_header_date", "id", "android"));
-            Assert.Equal("dim. déc. 13", header.Text);
+                var dialog = Assert.IsType<AApp.DatePickerDialog>(AApp.Dialog.LastShown);
+                Assert.Equal(("Annuler", "OK"), (dialog.GetButton((int)Android.Content.DialogButtonType.Negative).Text, dialog.GetButton((int)Android.Content.DialogButtonType.Positive).Text));
+                var header = dialog.DatePicker.FindViewById<TextView>(Activity.Resources.GetIdentifier("date_picker_header_date", "id", "android"));
+                Assert.Equal("jeu. mars 5", header.Text);
 
-            dialog.DatePicker.UpdateDate(2026, 11, 24);
-            Assert.Equal("jeu. déc. 24", header.Text);
-            dialog.GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
-            Assert.Equal(new DateTime(2026, 12, 24), picker.Date);
-            Translator.Language = "en";
+                dialog.DatePicker.UpdateDate(2026, 11, 24);
+                Assert.Equal("jeu. déc. 24", header.Text);
+                dialog.GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
+                Assert.Equal(new DateTime(2026, 12, 24), picker.Date);
+            }
+            finally
+            {
+                Translator.Language = "en";
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
         public void PickerWheelWritesTheChosenIndexBack()
         {
             var picker = Control<Picker>();
-            picker.SelectedIndex = 0;
+            picker.SelectedIndex = -1;
             var renderer = RendererOf<PickerCustomRenderer>(picker);
-            renderer.Control.PerformClick();
+            NumberPicker Open()
+            {
+                renderer.Control.PerformClick();
+                return (NumberPicker)((LinearLayout)((AApp.AlertDialog)AApp.Dialog.LastShown).View).Children.Single();
+            }
+            void Press(Android.Content.DialogButtonType button) => ((AApp.AlertDialog)AApp.Dialog.LastShown).GetButton((int)button).PerformClick();
 
-            var dialog = (AApp.AlertDialog)AApp.Dialog.LastShown;
-            var wheel = (NumberPicker)((LinearLayout)dialog.View).Children.Single();
+            NumberPicker wheel = Open();
             Assert.Equal((0, 2, 0, false), (wheel.MinValue, wheel.MaxValue, wheel.Value, wheel.WrapSelectorWheel));
             Assert.Equal(new[] { "A", "B", "C" }, wheel.DisplayedValues);
-            wheel.Value = 2;
-            dialog.GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
+            Press(Android.Content.DialogButtonType.Positive);
+            Assert.Equal(0, picker.SelectedIndex);
+
+            Open().Value = 2;
+            Press(Android.Content.DialogButtonType.Positive);
             Assert.Equal((2, "C"), (picker.SelectedIndex, renderer.Control.Text));
 
-            renderer.Control.PerformClick();
-            ((NumberPicker)((LinearLayout)((AApp.AlertDialog)AApp.Dialog.LastShown).View).Children.Single()).Value = 0;
-            ((AApp.AlertDialog)AApp.Dialog.LastShown).GetButton((int)Android.Content.DialogButtonType.Negative).PerformClick();
+            Open().Value = 0;
+            Press(Android.Content.DialogButtonType.Negative);
             Assert.Equal(2, picker.SelectedIndex);
         }
 

@@ -19,7 +19,7 @@ namespace BatAudit.Droid.SDK
 
         private SwipeDirection GetHorizontalDirection(float deltaX)
         {
-            return deltaX > 0 ? SwipeDirection.Right : SwipeDirection.Left;
+            return deltaX > 0 ? SwipeDirection.Left : SwipeDirection.Right;
         }
 
         private SwipeDirection GetVerticalDirection(float deltaY)
