@@ -89,6 +89,17 @@ namespace Tests.Droid
             Fling(500, 400, 300, 200);
             box.InputTransparent = false;
             Assert.Equal(2, swipes.Count);
+
+            // A renderer given another element follows that element, then lets it go.
+            var renderer = (InteractiveBoxViewRenderer)Platform.CreateRendererWithContext(new InteractiveBoxView(), Activity);
+            var next = new InteractiveBoxView();
+            next.Swiped += (s, e) => swipes.Add(e);
+            renderer.SetElement(next);
+            next.InputTransparent = true;
+            view = renderer;
+            Fling(500, 400, 300, 200);
+            Assert.Equal(2, swipes.Count);
+            renderer.SetElement(null);
         }
 
         [Fact]
@@ -108,6 +119,10 @@ namespace Tests.Droid
             Assert.True(Send(scrollView, MotionEventActions.Up, 100, 500, 100));
 
             Assert.Equal(new[] { SwipeDirection.Down, SwipeDirection.Left }, swipes);
+
+            var layout = new InteractiveStackLayout();
+            ((IVisualElementRenderer)Platform.CreateRendererWithContext(layout, Activity)).SetElement(null);
+            layout.InputTransparent = true;
         }
 
         [Fact]
@@ -208,6 +223,14 @@ namespace Tests.Droid
             Assert.True(ApplicationServices.IsScrolling);
             Send(renderer, MotionEventActions.Up, 10, 10);
             Assert.False(ApplicationServices.IsScrolling);
+
+            // A parent taking the gesture cancels the touch: the finger is gone all the same.
+            Send(renderer, MotionEventActions.Down, 10, 10);
+            renderer.Control.ScrollTo(90, 20);
+            Send(renderer, MotionEventActions.Cancel, 10, 10);
+            Assert.False(ApplicationServices.IsScrolling);
+            renderer.Control.ScrollTo(120, 20);
+            Assert.False(ApplicationServices.IsScrolling);
         }
 
         [Fact]
@@ -242,7 +265,12 @@ namespace Tests.Droid
             Send(renderer, MotionEventActions.Move, 116, 100);
             Assert.Equal("photo 12", DragAndDrop.CurrentDragContext);
             Assert.NotNull(renderer.DragData);
-            Send(renderer, MotionEventActions.Up, 116, 100);
+            // The started drag takes the touch, which ends in a cancel; the next long press is confirmed.
+            Send(renderer, MotionEventActions.Cancel, 116, 100);
+            Send(renderer, MotionEventActions.Down, 100, 100);
+            renderer.PerformLongClick();
+            Send(renderer, MotionEventActions.Up, 100, 100);
+            Assert.Equal(new[] { "tap 1", "long 2", "confirmed 3", "confirmed 3" }, runs);
         }
 
         [Fact]

@@ -74,10 +74,10 @@ namespace BatAudit.Droid.Renderers
             {
                 _isScrollingWithTouch = true;
             }
-            else if (ev.Action.Equals(MotionEventActions.Up))
+            else if (ev.Action.Equals(MotionEventActions.Up) || ev.Action.Equals(MotionEventActions.Cancel))
             {
                 _isScrollingWithTouch = false;
-                // Lifting the finger ends the scroll state.
+                // Lifting the finger, or a cancelled touch, ends the scroll state.
                 ApplicationServices.IsScrolling = false;
             }
             return base.DispatchTouchEvent(ev);

@@ -181,6 +181,7 @@ namespace BatAudit.Droid.Renderers
                     }
                     break;
                 case MotionEventActions.Up:
+                case MotionEventActions.Cancel:
                     _isOutOfNearArea = false;
                     _dragStarted = false;
                     break;

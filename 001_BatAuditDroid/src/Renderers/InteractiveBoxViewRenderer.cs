@@ -73,16 +73,16 @@ namespace BatAudit.Droid.Renderers
         {
             base.OnElementChanged(e);
 
-            // On detach, property and touch subscriptions are dropped so the old element no longer
-            // drives this renderer.
-            if (e.NewElement == null)
+            // On detach or replacement, property and touch subscriptions are dropped so the old
+            // element no longer drives this renderer.
+            if (e.OldElement != null)
             {
-                Element.PropertyChanged -= OnPropertyChanged;
+                e.OldElement.PropertyChanged -= OnPropertyChanged;
                 GenericMotion -= HandleGenericMotion;
                 Touch -= HandleTouch;
             }
 
-            if (e.OldElement == null)
+            if (e.NewElement != null)
             {
                 Element.PropertyChanged += OnPropertyChanged;
                 // Touch hooks are attached only while the element accepts input.

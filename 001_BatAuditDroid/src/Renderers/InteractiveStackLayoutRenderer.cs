@@ -65,15 +65,16 @@ namespace BatAudit.Droid.Renderers
         {
             base.OnElementChanged(e);
 
-            // On detach, handlers are removed before any new element is wired.
-            if (e.NewElement == null)
+            // On detach or replacement, the old element's handlers are removed before any new
+            // element is wired.
+            if (e.OldElement != null)
             {
-                Element.PropertyChanged -= OnPropertyChanged;
+                e.OldElement.PropertyChanged -= OnPropertyChanged;
                 GenericMotion -= HandleGenericMotion;
                 Touch -= HandleTouch;
             }
 
-            if (e.OldElement == null)
+            if (e.NewElement != null)
             {
                 Element.PropertyChanged += OnPropertyChanged;
                 // Touches are hooked only while the layout accepts input.

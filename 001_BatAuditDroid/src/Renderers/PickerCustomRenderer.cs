@@ -81,7 +81,11 @@ namespace BatAudit.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<Picker> e)
         {
             base.OnElementChanged(e);
-            Control!.Click += Control_Click;
+            // The native control stays across element changes, so its click is hooked once.
+            if (e.OldElement == null)
+            {
+                Control!.Click += Control_Click;
+            }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace BatAudit.Droid.SDK
         public bool OnTouch(View v, MotionEvent e)
         {
             v.Parent?.RequestDisallowInterceptTouchEvent(true);
-            if ((e.Action & MotionEventActions.Up) != 0 && (e.ActionMasked & MotionEventActions.Up) != 0)
+            if (e.ActionMasked == MotionEventActions.Up || e.ActionMasked == MotionEventActions.Cancel)
             {
                 v.Parent?.RequestDisallowInterceptTouchEvent(false);
             }
