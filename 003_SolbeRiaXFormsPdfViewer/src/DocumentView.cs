@@ -394,7 +394,10 @@ namespace SolbeRia.XForms.PdfViewer
 
             // If a newer source or handler change cancelled this token during the unload, stop
             // before loading the outdated stream.
-            token.ThrowIfCancellationRequested();
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
 
             // A null or non-Stream value only unloads. LastError keeps its previous value, and
             // DocumentSourceChanged is still raised.
@@ -537,14 +540,14 @@ namespace SolbeRia.XForms.PdfViewer
         }
 
         /// <summary>
-        /// Visible part of the document, taking the reference point as the document's offset within
-        /// the view. Example with a 1000 wide document, a 400 wide view and X = 50: width becomes
-        /// 950, diff is 400 - 950 = -550, so the visible width is 400, starting at x = 0.
+        /// Visible part of the document, taking the reference point as the document position at the
+        /// view's top left. Example with a 1000 wide document, a 400 wide view and X = 50: width
+        /// becomes 950, diff is 400 - 950 = -550, so the visible width is 400, starting at x = 50.
         /// </summary>
         public void ComputeVisiblePDFBounds()
         {
-            double x = CurrentReferencePoint.X < 0 ? Math.Abs(CurrentReferencePoint.X) : 0;
-            double y = CurrentReferencePoint.Y < 0 ? Math.Abs(CurrentReferencePoint.Y) : 0;
+            double x = CurrentReferencePoint.X > 0 ? CurrentReferencePoint.X : 0;
+            double y = CurrentReferencePoint.Y > 0 ? CurrentReferencePoint.Y : 0;
 
             Size size = Handler.GetPDFCurrentSize();
             float scale = Handler.GetPDFScale();

@@ -95,6 +95,12 @@ namespace Tests.PdfViewer
             Assert.Equal(1f, exporter.GetCurrentZoomScale());
             Assert.Equal(new Rectangle(0, 0, 400, 600), exporter.GetCurrentVisiblePdfBounds());
             Assert.Equal(new Point(0.5, 0.25), exporter.TransformToDocumentPosition(300, 200));
+
+            // Dragged into the page, then past its left edge: the view shows what lies from the reference point on.
+            host.Renderer.Drag(-120, -40);
+            Assert.Equal(new Rectangle(120, 40, 400, 600), exporter.GetCurrentVisiblePdfBounds());
+            host.Renderer.Drag(170, 0);
+            Assert.Equal(new Rectangle(0, 40, 350, 600), exporter.GetCurrentVisiblePdfBounds());
         }
 
         [Fact]
