@@ -618,7 +618,7 @@ namespace SolbeRia.Annotations
                     {
                         canvas.DrawBitmap(image, 0, 0);
                         List<PathDrawInfos> infos = _completedPaths.Select(p => new PathDrawInfos(
-                            p.Path, p.Paint.Clone(), p.Matrix, p.CurrentAngle, (p as TextSKPathContainer)?.Text,
+                            p.Path, p.Paint, p.Matrix, p.CurrentAngle, (p as TextSKPathContainer)?.Text,
                             p.AppliedInternalColor, p.AppliedExternalColor, p.AppliedBackgroundColor,
                             (p as TextSKPathContainer)?.IsUnderlined ?? false, p.Tool)).ToList();
                         PathContainerHelper.DrawPathOnFinalCanvas(canvas, infos, image, _drawingRect);

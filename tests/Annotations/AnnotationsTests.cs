@@ -247,11 +247,20 @@ namespace Tests.Annotations
 
             SKPictureData data = board.Validate();
             Assert.Equal(PictureChanges.Timestamp, data.Changes);
+            int LeftmostInk(SKBitmap picture) => Enumerable.Range(0, 800).First(x => Enumerable.Range(500, 100).Any(y => picture.GetPixel(x, y).Red < 100));
+            int left;
             using (var picture = SKBitmap.Decode(data.Data))
             {
-                bool inkNearCorner = Enumerable.Range(700, 70).Any(x => Enumerable.Range(540, 50).Any(y => picture.GetPixel(x, y).Red < 100));
-                Assert.True(inkNearCorner);
+                left = LeftmostInk(picture);
+                Assert.InRange(left, 700, 770);
                 Assert.Equal(SKColors.White, picture.GetPixel(100, 100));
+            }
+
+            // Twice the text size: the stamp, still ending at the right margin, reaches twice as far left.
+            board.Vm.Horodatage.SetTextSizeScale(2);
+            using (var picture = SKBitmap.Decode(board.Validate().Data))
+            {
+                Assert.InRange(788 - LeftmostInk(picture), 2 * (788 - left) - 8, 2 * (788 - left) + 8);
             }
         }
 
@@ -337,6 +346,14 @@ namespace Tests.Annotations
                 Assert.True(picture.GetPixel(400, 100).Blue > 200 && picture.GetPixel(400, 100).Red < 60);
                 Assert.True(picture.GetPixel(400, 300).Red > 200);
             }
+
+            // A picture twice the view's size gets strokes twice as wide, export after export.
+            var large = new Board(1600, 1200);
+            SKPathContainer line = large.Draw(AnnotationToolType.Line, (100, 100), (700, 100));
+            float width = line.Paint.StrokeWidth;
+            byte[] first = large.Validate().Data.ToArray();
+            Assert.Equal(first, large.Validate().Data.ToArray());
+            Assert.Equal(width, line.Paint.StrokeWidth);
         }
     }
 }

@@ -9,7 +9,8 @@ namespace Tests.Annotations
 {
     /// <summary>
     /// The annotation page as a host sets it up: an 800 x 600 white picture on four 800 x 600
-    /// offscreen canvases at density 1, so view units are pixels and the picture fills them.
+    /// offscreen canvases at density 1, so view units are pixels and the picture fills them; a
+    /// larger picture of the same shape is shown scaled down.
     /// </summary>
     internal class Board
     {
@@ -19,9 +20,9 @@ namespace Tests.Annotations
         public readonly OffscreenCanvas Crop = new OffscreenCanvas(800, 600, 1);
         public readonly AnnotationsViewModelBase Vm;
 
-        public Board()
+        public Board(int pictureWidth = 800, int pictureHeight = 600)
         {
-            var picture = new SKBitmap(800, 600);
+            var picture = new SKBitmap(pictureWidth, pictureHeight);
             picture.Erase(SKColors.White);
             Vm = new AnnotationsViewModelBase(picture, Background, Completed, Mask, Crop);
             Background.Paint = Vm.OnBackgroundCanvasPaintSurface;

@@ -218,7 +218,7 @@ namespace SolbeRia.Annotations.Helpers
 				// The path is copied so the transforms below do not change the stored annotation
 				// path.
 				using var path = new SKPath(info.Path);
-				var paint = info.Paint;
+				using var paint = info.Paint.Clone();
 				var text = info.Text;
 				var insideColor = info.InternalColor;
 				var outsideColor = info.ExternalColor;
@@ -234,8 +234,7 @@ namespace SolbeRia.Annotations.Helpers
 				path.Transform(info.Matrix);
 				path.Transform(SKMatrix.MakeTranslation(-drawingRect.Left, -drawingRect.Top));
 				path.Transform(SKMatrix.MakeScale(horizontalRatio, verticalRatio));
-				// Changes the shared stored paint, so the stroke width grows again each time this
-				// runs on the same infos.
+				// Scales a copy, so the stored paint keeps its stroke width for later exports.
 				paint.StrokeWidth *= horizontalRatio;
 
 				// Every tool except text is drawn as a path; text is laid out again inside the
@@ -247,7 +246,7 @@ namespace SolbeRia.Annotations.Helpers
 				}
 
 				path.GetBounds(out var textBounds);
-				var textPaint = paint.Clone();
+				using var textPaint = paint.Clone();
 				textPaint.StrokeWidth = 0;
 				textPaint.MeasureText(text);
 
@@ -292,7 +291,7 @@ namespace SolbeRia.Annotations.Helpers
 			horodatageViewModel.UpdateHorodatage(new SKRect(0, 0, image.Width, image.Height));
 			var info = horodatageViewModel.GetFinalPath(image.Width, image.Height);
 			info.Path.GetBounds(out var textBounds);
-			var textPaint = info.Paint.Clone();
+			using var textPaint = info.Paint.Clone();
 			textPaint.StrokeWidth = 0;
 			TextPathContainerHelper.DrawText(annotCanvas, info.Text, textBounds, textPaint, 0, info.InternalColor, info.ExternalColor, null, false);
 		}

@@ -163,7 +163,7 @@ namespace SolbeRia.Annotations.Helpers
 				var finalWidth = measureTextX - paint.TextSize / 20;
 				if (virtualPath)
 				{
-					var path = string.IsNullOrEmpty(t.Value) ? null : borderPaint.GetTextPath(t.Value, finalWidth, skMeasureTextX);
+					using var path = string.IsNullOrEmpty(t.Value) ? null : borderPaint.GetTextPath(t.Value, finalWidth, skMeasureTextX);
 					if (path != null)
 						textPath.AddPath(path);
 					else
@@ -177,6 +177,7 @@ namespace SolbeRia.Annotations.Helpers
 				if (!string.IsNullOrEmpty(t.Value))
 				{
 					// Outside layout mode, the returned path holds only the last non-empty line.
+					textPath.Dispose();
 					textPath = borderPaint.GetTextPath(t.Value, finalWidth, skMeasureTextX);
 					var textBounds = textPath.Bounds;
 					if (isUnderlined)

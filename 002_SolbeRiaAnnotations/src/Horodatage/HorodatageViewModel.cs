@@ -122,7 +122,7 @@ namespace SolbeRia.Annotations.Horodatage
 
             var paint = GetPaint();
 
-            paint.TextSize = Math.Max(fontResizeH, MinFontSize);
+            paint.TextSize = Math.Max(fontResizeH, MinFontSize) * _textSizeScale;
 
             using (var pathH = GetTextPath(paint.TextSize))
             {
@@ -132,7 +132,7 @@ namespace SolbeRia.Annotations.Horodatage
                 if (boundsH.Width + GetMarginFromRect(_rect) > imageWidth)
                 {
                     var fontResizeW = FontSizeRatioW * imageWidth;
-                    paint.TextSize = Math.Max(fontResizeW, MinFontSize);
+                    paint.TextSize = Math.Max(fontResizeW, MinFontSize) * _textSizeScale;
                 }
             }
 
@@ -212,7 +212,7 @@ namespace SolbeRia.Annotations.Horodatage
                     // Font size based on height
                     var fontResizeH = Math.Max(FontSizeRatioH * maxCoord, MinFontSize);
 
-                    paint.TextSize = fontResizeH * horodatageDisplaySize;
+                    paint.TextSize = fontResizeH * horodatageDisplaySize * _textSizeScale;
 
                     using (var path = GetTextPath(paint.TextSize, true))
                     {
@@ -226,7 +226,7 @@ namespace SolbeRia.Annotations.Horodatage
                             // Scales the width-based size from picture units to display units by
                             // the ratio of the display width to the image width.
                             var horodatageWidthSize = _rect.Width / image.Width;
-                            paint.TextSize = fontResizeW * horodatageWidthSize;
+                            paint.TextSize = fontResizeW * horodatageWidthSize * _textSizeScale;
 
                             using (var path2 = GetTextPath(paint.TextSize, true))
                             {

@@ -144,6 +144,8 @@ namespace SolbeRia.Annotations.Style
                     OnPropertyChanged(nameof(CurrentOpacity));
                     OnPropertyChanged(nameof(CurrentInternalColorWithAlpha));
                     OnPropertyChanged(nameof(CurrentExternalColorWithAlpha));
+                    OnPropertyChanged(nameof(CurrentGlobalColorWithAlpha));
+                    OnPropertyChanged(nameof(CurrentTextBackgroundColorWithAlpha));
                     OnPropertyChanged(nameof(CurrentOpacityPercent));
                     _annotationsVM.StyleCurrentOpacityChanged(_currentOpacity);
                 }

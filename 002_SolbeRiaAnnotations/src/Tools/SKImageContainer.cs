@@ -68,8 +68,8 @@ namespace SolbeRia.Annotations.Tools
                 rotatePivotPoint = touchTab[indexPivotPoint].NewPoint;
 
                 ManipulationResult productMatrix;
-                // The moving finger's old and new positions drive scale and rotation around the
-                // pivot; false leaves the rotation unsnapped.
+                // The moving finger's old and new positions drive the zoom around the pivot; false
+                // leaves out the rotation, so the picture is never turned.
                 productMatrix = ManipulationHelper.TwoFingerManipulate(touchTab[1 - indexPivotPoint].PreviousPoint, touchTab[1 - indexPivotPoint].NewPoint, rotatePivotPoint, false);
 
                 globalMatrixSimulated = productMatrix.Matrix;

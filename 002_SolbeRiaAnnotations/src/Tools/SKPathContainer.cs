@@ -363,6 +363,7 @@ namespace SolbeRia.Annotations.Tools
 
                 SKRect pathRect = GetRectForManipulation();
 
+                _manipulationContour.Path.Dispose();
                 _manipulationContour.Path = new SKPath();
                 _manipulationContour.Path.AddRect(pathRect);
 
@@ -375,11 +376,13 @@ namespace SolbeRia.Annotations.Tools
 
                 if (!AnnotationToolTypeExtensions.IsStraighTool(Tool))
                 {
+                    _manipulationCorners.Path.Dispose();
                     _manipulationCorners.Path = PathContainerHelper.GetCornersFromSKRect(pathRect, SkiaPaintFactory.PathContourCornersPaint.StrokeWidth, false);
                     _manipulationDots = null;
                 }
                 else
                 {
+                    _manipulationDots.Path.Dispose();
                     _manipulationDots.Path = GetDotsFromManipulationPath();
                     _manipulationCorners = null;
                 }
@@ -420,12 +423,15 @@ namespace SolbeRia.Annotations.Tools
                 _originalPath.LineTo(updatedPoint.Value);
             }
 
-            // Shapes are always derived from the raw path when one exists, so repeated conversions
-            // do not compound.
-            Path = AnnotationToolTypeExtensions.ConvertPathToShape(Tool, _originalPath ?? Path, StrokeSize);
+            // With saveOriginal the current path is the new raw path and the shape is derived from
+            // it; otherwise from the kept raw path, so repeated conversions do not compound.
+            SKPath previousPath = Path;
+            Path = AnnotationToolTypeExtensions.ConvertPathToShape(Tool, saveOriginal ? path : _originalPath ?? Path, StrokeSize);
+            previousPath.Dispose();
             if (saveOriginal || _originalPath == null)
             {
                 SetOriginal(path);
+                path.Dispose();
             }
             else
             {
@@ -436,6 +442,7 @@ namespace SolbeRia.Annotations.Tools
         public void SetOriginal(SKPath path)
         {
             // Raw path starts with a MoveTo to _firstPoint before the given path is appended.
+            _originalPath?.Dispose();
             _originalPath = new SKPath();
             _originalPath.MoveTo(_firstPoint);
             _originalPath.AddPath(path);

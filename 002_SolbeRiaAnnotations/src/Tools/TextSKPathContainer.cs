@@ -38,17 +38,13 @@ namespace SolbeRia.Annotations.Tools
 
                 using (new SKAutoCanvasRestore(canvas))
                 {
-                    // Nothing is drawn without an angle, and _drawnPath stays as it was.
-                    if (angle != null)
-                    {
-                        // The box angle plus the extra rotation given in degrees, applied around
-                        // the box centre.
-                        float angleToDraw = CurrentAngle + (float)ManipulationHelper.DegreeToRad(angle.Value);
-                        canvas.RotateRadians(angleToDraw, pathRect.MidX, pathRect.MidY);
+                    // The box angle plus the extra rotation given in degrees, none without an
+                    // angle, applied around the box centre.
+                    float angleToDraw = CurrentAngle + (float)ManipulationHelper.DegreeToRad(angle ?? 0);
+                    canvas.RotateRadians(angleToDraw, pathRect.MidX, pathRect.MidY);
 
-                        // The drawn text outline is kept for erase hit tests.
-                        _drawnPath = Helpers.TextPathContainerHelper.DrawText(canvas, Text, pathRect, paintToUse, angleToDraw, AppliedInternalColor, AppliedExternalColor, AppliedBackgroundColor, IsUnderlined, false);
-                    }
+                    // The drawn text outline is kept for erase hit tests.
+                    _drawnPath = Helpers.TextPathContainerHelper.DrawText(canvas, Text, pathRect, paintToUse, angleToDraw, AppliedInternalColor, AppliedExternalColor, AppliedBackgroundColor, IsUnderlined, false);
                 }
             }
         }
