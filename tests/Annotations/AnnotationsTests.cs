@@ -251,6 +251,8 @@ namespace Tests.Annotations
             int left;
             using (var picture = SKBitmap.Decode(data.Data))
             {
+                bool inkNearCorner = Enumerable.Range(700, 70).Any(x => Enumerable.Range(540, 50).Any(y => picture.GetPixel(x, y).Red < 100));
+                Assert.True(inkNearCorner);
                 left = LeftmostInk(picture);
                 Assert.InRange(left, 700, 770);
                 Assert.Equal(SKColors.White, picture.GetPixel(100, 100));
