@@ -36,10 +36,10 @@ namespace BatAudit.Droid.Renderers
         /// </summary>
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
-            var ty = (Android.App.Activity)Context;
+            var activity = (Android.App.Activity)Context;
             Thickness systemPadding;
             double keyboardOffset = 0;
-            Android.Views.View decorView = ty.Window.DecorView;
+            Android.Views.View decorView = activity.Window.DecorView;
             int fullScreenHeight = decorView.Height;
             int fullScreenWidth = decorView.Width;
             var visibleFrame = new Rect();
@@ -47,8 +47,8 @@ namespace BatAudit.Droid.Renderers
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
-                var size = new Point();
-                ty.WindowManager.DefaultDisplay.GetRealSize(size);
+                var realSize = new Point();
+                activity.WindowManager.DefaultDisplay.GetRealSize(realSize);
                 var insets = RootWindowInsets;
 
                 // The smaller of the stable and current bottom insets is used, so a showing
@@ -59,14 +59,14 @@ namespace BatAudit.Droid.Renderers
                 // showing; the navigation bar height (real height minus usable height) is
                 // subtracted so only the keyboard counts. With a real height of 2000, a visible
                 // bottom of 1200 and a 100 px bar, the offset is 700 px.
-                if (size.Y - visibleFrame.Bottom > insets.StableInsetBottom)
+                if (realSize.Y - visibleFrame.Bottom > insets.StableInsetBottom)
                 {
-                    var realSize = new Point();
-                    ty.WindowManager.DefaultDisplay.GetSize(realSize);
+                    var usableSize = new Point();
+                    activity.WindowManager.DefaultDisplay.GetSize(usableSize);
 
-                    var softButtonBarHeight = size.Y - realSize.Y;
+                    var softButtonBarHeight = realSize.Y - usableSize.Y;
 
-                    keyboardOffset = Context.FromPixels((size.Y - visibleFrame.Bottom) - softButtonBarHeight);
+                    keyboardOffset = Context.FromPixels((realSize.Y - visibleFrame.Bottom) - softButtonBarHeight);
                 }
 
                 systemPadding = new Thickness
@@ -80,7 +80,7 @@ namespace BatAudit.Droid.Renderers
             else
             {
                 var actualSize = new Point();
-                ty.WindowManager.DefaultDisplay.GetSize(actualSize);
+                activity.WindowManager.DefaultDisplay.GetSize(actualSize);
 
                 var softButtonBarHeight = 0;
 

@@ -58,7 +58,7 @@ namespace BatAudit.Droid.SDK
             };
             // With InJustDecodeBounds only the size is read into options; the returned bitmap is
             // empty.
-            using (var resizedBmp = await BitmapFactory.DecodeByteArrayAsync(imageData, 0, imageData.Length, options))
+            using (var boundsOnlyBmp = await BitmapFactory.DecodeByteArrayAsync(imageData, 0, imageData.Length, options))
             {
                 // Check if no resizing is needed
                 if (options.OutHeight * options.OutWidth <= maxPixelNb)
@@ -74,18 +74,18 @@ namespace BatAudit.Droid.SDK
 
                 // Decode bitmap with inSampleSize set
                 options.InJustDecodeBounds = false;
-                using (var resizedBmp2 = await BitmapFactory.DecodeByteArrayAsync(imageData, 0, imageData.Length, options))
+                using (var sampledBmp = await BitmapFactory.DecodeByteArrayAsync(imageData, 0, imageData.Length, options))
                 {
                     // Power-of-two subsampling rarely hits the exact size, so a final scale closes
                     // the gap.
-                    if (finalWidth != resizedBmp2.Width || finalHeight != resizedBmp2.Height)
+                    if (finalWidth != sampledBmp.Width || finalHeight != sampledBmp.Height)
                     {
-                        using (Bitmap resizedBmp3 = Bitmap.CreateScaledBitmap(resizedBmp2, finalWidth, finalHeight, true))
+                        using (Bitmap scaledBmp = Bitmap.CreateScaledBitmap(sampledBmp, finalWidth, finalHeight, true))
                         {
                             using (var ms = new System.IO.MemoryStream())
                             {
                                 // Output is always JPEG at quality 100, whatever the input format.
-                                await resizedBmp3.CompressAsync(Bitmap.CompressFormat.Jpeg, 100, ms);
+                                await scaledBmp.CompressAsync(Bitmap.CompressFormat.Jpeg, 100, ms);
 
                                 return ms.ToArray();
                             }
@@ -93,7 +93,7 @@ namespace BatAudit.Droid.SDK
                     }
                     using (var ms = new System.IO.MemoryStream())
                     {
-                        await resizedBmp2.CompressAsync(Bitmap.CompressFormat.Jpeg, 100, ms);
+                        await sampledBmp.CompressAsync(Bitmap.CompressFormat.Jpeg, 100, ms);
 
                         return ms.ToArray();
                     }
