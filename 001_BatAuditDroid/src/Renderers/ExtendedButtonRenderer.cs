@@ -62,8 +62,7 @@ namespace BatAudit.Droid.Renderers
         {
             // Long press: in LongClickOnly mode this enables dragging for one second; if no drag
             // starts, the confirmed command runs.
-            Element element = Element;
-            ExtendedButton draggable = element as ExtendedButton;
+            ExtendedButton draggable = Element as ExtendedButton;
             if (draggable != null)
             {
                 // In other modes the wait is skipped, but the confirmed command still runs when no
@@ -168,7 +167,7 @@ namespace BatAudit.Droid.Renderers
                                 DragAndDrop.CurrentDragContext = extButton.DragContext ?? this.Element.BindingContext;
                                 // StartDrag is deprecated from API 24; the ClipData is empty
                                 // because the data travels in the context.
-                                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 24)
+                                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.N)
                                 {
                                     StartDragAndDrop(ClipData.NewPlainText(string.Empty, string.Empty), new Android.Views.View.DragShadowBuilder(this), null, 0);
                                 }

@@ -52,8 +52,7 @@ namespace BatAudit.Droid.Renderers
             if (e.NewElement != null)
             {
                 SetBackgroundStyle();
-                var control = Control;
-                control?.SetOnTouchListener(new DroidTouchListener());
+                Control?.SetOnTouchListener(new DroidTouchListener());
             }
         }
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

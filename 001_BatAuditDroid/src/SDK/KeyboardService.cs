@@ -60,7 +60,7 @@ namespace BatAudit.Droid.SDK
             if (inputMethodManager != null)
             {
                 // A null token is passed when nothing has focus.
-                inputMethodManager.HideSoftInputFromWindow(_mainActivity.CurrentFocus?.WindowToken, (HideSoftInputFlags)HideSoftInputFlags.None);
+                inputMethodManager.HideSoftInputFromWindow(_mainActivity.CurrentFocus?.WindowToken, HideSoftInputFlags.None);
                 // Focus is cleared so the field does not pop the keyboard back up.
                 _mainActivity.Window.DecorView.ClearFocus();
             }
