@@ -113,6 +113,7 @@ namespace Android.OS
 {
     public enum BuildVersionCodes
     {
+        JellyBeanMr1 = 17,
         Lollipop = 21,
         M = 23,
         N = 24,

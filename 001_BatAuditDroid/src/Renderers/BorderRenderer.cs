@@ -35,7 +35,7 @@ namespace BatAudit.Droid.Renderers
                 return;
             }
             // Below API 21 the view is drawn in software.
-            if ((int)global::Android.OS.Build.VERSION.SdkInt < 21)
+            if (global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.Lollipop)
             {
                 SetLayerType(LayerType.Software, null);
             }

@@ -48,7 +48,7 @@ namespace BatAudit.Droid.Renderers
             {
                 // View.ScrollChange exists only from API 23, so adding and removing are both
                 // gated.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 23)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.M)
                 {
                     Control.ScrollChange += new System.EventHandler<Android.Views.View.ScrollChangeEventArgs>(_controlScrolledHandler.Handler);
                 }
@@ -59,7 +59,7 @@ namespace BatAudit.Droid.Renderers
         {
             if (Control != null)
             {
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 23)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.M)
                 {
                     Control.ScrollChange -= _controlScrolledHandler.Handler;
                 }

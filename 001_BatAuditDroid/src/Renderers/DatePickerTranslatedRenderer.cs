@@ -51,7 +51,7 @@ namespace BatAudit.Droid.Renderers
                 _headerTextView.TextChanged += _headerTextView_TextChanged;
                 // Java dates count milliseconds since 1 Jan 1970 UTC, so the .NET time is
                 // converted to that.
-                string date = formatter.Format(new Java.Util.Date((long)_dialog.DatePicker.DateTime.ToUniversalTime().Subtract(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds));
+                string date = formatter.Format(new Java.Util.Date((long)_dialog.DatePicker.DateTime.ToUniversalTime().Subtract(DateTime.UnixEpoch).TotalMilliseconds));
                 _headerTextView.Text = date;
             }
             catch (Exception ex)
@@ -102,7 +102,7 @@ namespace BatAudit.Droid.Renderers
             try
             {
                 // Below API 17 even the base setup is skipped.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 17)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.JellyBeanMr1)
                 {
                     base.OnElementChanged(e);
 
