@@ -60,8 +60,8 @@ namespace SolbeRia.Annotations.CropRotate
 			SKBitmap newbitmap = new SKBitmap((int)destRectCrop.Width, (int)destRectCrop.Height);
 
 			SKRect croppedImageSrcRect = new SKRect(
-				srcRect.Left = 0,
-				srcRect.Top = 0,
+				0,
+				0,
 				destRectCrop.Width,
 				destRectCrop.Height);
 
@@ -81,29 +81,27 @@ namespace SolbeRia.Annotations.CropRotate
 		{
 			int angle = rotation.GetAngleFromRotation();
 			var angleRadians = Math.PI * angle / 180.0;
-			// The names are swapped: cos holds |sin| and sin holds |cos|. The size formulas below
-			// rely on this pairing, so rename both together.
-			var cos = (float)Math.Abs(Math.Sin(angleRadians));
-			var sin = (float)Math.Abs(Math.Cos(angleRadians));
+			var sin = (float)Math.Abs(Math.Sin(angleRadians));
+			var cos = (float)Math.Abs(Math.Cos(angleRadians));
 			int originalWidth = originalImage.Width;
 			int originalHeight = originalImage.Height;
 			// For 90 degrees, |cos| is 0 and |sin| is 1, so the width becomes the original height.
 			// The int casts absorb tiny floating-point residue.
-			var rotatedBitmapWidth = (int)(sin * originalWidth + cos * originalHeight);
-			var rotatedBitmapHeight = (int)(sin * originalHeight + cos * originalWidth);
+			var rotatedBitmapWidth = (int)(cos * originalWidth + sin * originalHeight);
+			var rotatedBitmapHeight = (int)(cos * originalHeight + sin * originalWidth);
 			SKBitmap rotatedBitmap = new SKBitmap(rotatedBitmapWidth, rotatedBitmapHeight);
 
-			using (var surface = new SKCanvas(rotatedBitmap))
+			using (var canvas = new SKCanvas(rotatedBitmap))
 			{
 				// Rotates around the centre. Move the origin to the new centre, rotate, then shift
 				// back by half the original size so the source is drawn centred.
-				surface.Translate(rotatedBitmapWidth / 2, rotatedBitmapHeight / 2);
-				surface.RotateDegrees(angle);
-				surface.Translate(-originalWidth / 2, -originalHeight / 2);
+				canvas.Translate(rotatedBitmapWidth / 2, rotatedBitmapHeight / 2);
+				canvas.RotateDegrees(angle);
+				canvas.Translate(-originalWidth / 2, -originalHeight / 2);
 				// Clear runs after the transforms are set, but it ignores the matrix, so the whole
 				// bitmap is filled white.
-				surface.Clear(SKColors.White);
-				surface.DrawBitmap(originalImage, new SKPoint());
+				canvas.Clear(SKColors.White);
+				canvas.DrawBitmap(originalImage, new SKPoint());
 			}
 
 			return rotatedBitmap;

@@ -302,7 +302,7 @@ namespace SolbeRia.Annotations.CropRotate
 					// needs the axis-swapping remap rather than a plain rescale.
 					if (rotationChanged)
 					{
-						UpdataCropRectForRotation(previousDrawingRect);
+						UpdateCropRectForRotation(previousDrawingRect);
 					}
 					else if (cropRectChanged)
 					{
@@ -492,7 +492,7 @@ namespace SolbeRia.Annotations.CropRotate
 		/// Remaps the crop frame through a clockwise quarter turn. The old left distance becomes
 		/// the new top, and the old bottom distance becomes the new left.
 		/// </summary>
-		private void UpdataCropRectForRotation(SKRect previousRect)
+		private void UpdateCropRectForRotation(SKRect previousRect)
 		{
 			float scaleWidth = _cropRotateDrawingRect.Width / previousRect.Height;
 			float scaleHeight = _cropRotateDrawingRect.Height / previousRect.Width;
@@ -525,22 +525,22 @@ namespace SolbeRia.Annotations.CropRotate
 					case TouchType.Pressed when _touchCropPoints.Any():
 						return;
 					case TouchType.Pressed:
-						var nearestEdgeIndex = _croppingRect.HitTest(realLocation, Radius);
-						if (nearestEdgeIndex == TouchZone.None)
+						var touchedZone = _croppingRect.HitTest(realLocation, Radius);
+						if (touchedZone == TouchZone.None)
 						{
 							return;
 						}
 
 						var touchPoint = new TouchPoint
 						{
-							CornerIndex = nearestEdgeIndex,
-							Offset = realLocation - nearestEdgeIndex.GetPointFromRect(_croppingRect.Rect)
+							Zone = touchedZone,
+							Offset = realLocation - touchedZone.GetPointFromRect(_croppingRect.Rect)
 						};
 						_touchCropPoints.Add(touchId, touchPoint);
 						break;
 					case TouchType.Moved when _touchCropPoints.ContainsKey(touchId):
 						var point = _touchCropPoints[touchId];
-						_croppingRect.MoveCorner(point.CornerIndex, realLocation - point.Offset);
+						_croppingRect.MoveCorner(point.Zone, realLocation - point.Offset);
 						CropCanvasHelper.InvalidateCanvas();
 						break;
 					case TouchType.Released when _touchCropPoints.ContainsKey(touchId):

@@ -8,7 +8,7 @@ namespace SolbeRia.Annotations.CropRotate
 	/// </summary>
 	public struct TouchPoint
 	{
-		public TouchZone CornerIndex { get; set; }
+		public TouchZone Zone { get; set; }
 		public SKPoint Offset { get; set; }
 	}
 }
