@@ -17,10 +17,10 @@ namespace SolbeRia.Annotations.Helpers
         public virtual SKPoint ConvertToPixel(SKPoint point)
         {
             var canvasSize = GetCanvasSize();
-            var inverseSize = GetSize();
+            var viewSize = GetSize();
             return new SKPoint(
-                (float)(canvasSize.Width * point.X / inverseSize.Width),
-                (float)(canvasSize.Height * point.Y / inverseSize.Height));
+                canvasSize.Width * point.X / viewSize.Width,
+                canvasSize.Height * point.Y / viewSize.Height);
         }
     }
 }

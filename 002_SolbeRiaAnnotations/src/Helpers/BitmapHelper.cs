@@ -13,25 +13,25 @@ namespace SolbeRia.Annotations.Helpers
         /// </summary>
         public static SKRect CalculateDisplayRect(SKRect dest, float bmpWidth, float bmpHeight, BitmapAlignment horizontal, BitmapAlignment vertical)
         {
-            float drawWidth = 0;
-            float drawHeight = 0;
+            float drawLeft = 0;
+            float drawTop = 0;
 
             switch (horizontal)
             {
                 // Offsets are relative to dest: centering a 200-wide image in a 300-wide dest puts
                 // it 50 from the left. The offset is negative when the image is larger than dest.
-                case BitmapAlignment.Center: drawWidth = (dest.Width - bmpWidth) / 2; break;
-                case BitmapAlignment.End: drawWidth = (dest.Width - bmpWidth); break;
+                case BitmapAlignment.Center: drawLeft = (dest.Width - bmpWidth) / 2; break;
+                case BitmapAlignment.End: drawLeft = (dest.Width - bmpWidth); break;
                 case BitmapAlignment.Start: break;
                 default: break;
             }
             switch (vertical)
             {
                 case BitmapAlignment.Center:
-                    drawHeight = (dest.Height - bmpHeight) / 2;
+                    drawTop = (dest.Height - bmpHeight) / 2;
                     break;
                 case BitmapAlignment.End:
-                    drawHeight = (dest.Height - bmpHeight);
+                    drawTop = (dest.Height - bmpHeight);
                     break;
                 case BitmapAlignment.Start:
                     break;
@@ -39,10 +39,10 @@ namespace SolbeRia.Annotations.Helpers
             }
             // The offsets are computed relative to dest and then moved into canvas coordinates by
             // adding dest's origin.
-            drawWidth = drawWidth + dest.Left;
-            drawHeight = drawHeight + dest.Top;
+            drawLeft = drawLeft + dest.Left;
+            drawTop = drawTop + dest.Top;
 
-            return new SKRect(drawWidth, drawHeight, drawWidth + bmpWidth, drawHeight + bmpHeight);
+            return new SKRect(drawLeft, drawTop, drawLeft + bmpWidth, drawTop + bmpHeight);
         }
 
         /// <summary>
@@ -64,10 +64,10 @@ namespace SolbeRia.Annotations.Helpers
                 {
                     // Uniform fits the whole image: for 400 x 200 into 200 x 200, the scale is
                     // min(0.5, 1) = 0.5, giving 200 x 100 centered.
-                    case BitmapStretch.Uniform: scale = Math.Min(dest.Width / (float)bitmap.Width, dest.Height / (float)bitmap.Height); break;
+                    case BitmapStretch.Uniform: scale = Math.Min(dest.Width / bitmap.Width, dest.Height / bitmap.Height); break;
                     // UniformToFill covers dest: the same case gives max(0.5, 1) = 1, and the
                     // image overflows dest horizontally.
-                    case BitmapStretch.UniformToFill: scale = Math.Max(dest.Width / (float)bitmap.Width, dest.Height / (float)bitmap.Height); break;
+                    case BitmapStretch.UniformToFill: scale = Math.Max(dest.Width / bitmap.Width, dest.Height / bitmap.Height); break;
                     case BitmapStretch.None: break;
                     case BitmapStretch.Fill: break;
                     default: break;
@@ -96,8 +96,8 @@ namespace SolbeRia.Annotations.Helpers
             {
                 // The scale is taken from the source rectangle, not the whole bitmap, so only the
                 // cropped region is fitted.
-                case BitmapStretch.Uniform: scale = Math.Min(dest.Width / (float)source.Width, dest.Height / (float)source.Height); break;
-                case BitmapStretch.UniformToFill: scale = Math.Max(dest.Width / (float)source.Width, dest.Height / (float)source.Height); break;
+                case BitmapStretch.Uniform: scale = Math.Min(dest.Width / source.Width, dest.Height / source.Height); break;
+                case BitmapStretch.UniformToFill: scale = Math.Max(dest.Width / source.Width, dest.Height / source.Height); break;
                 case BitmapStretch.None: break;
                 case BitmapStretch.Fill: break;
                 default: break;

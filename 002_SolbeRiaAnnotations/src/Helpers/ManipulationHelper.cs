@@ -101,12 +101,12 @@ namespace SolbeRia.Annotations.Helpers
             // Moves the content with the midpoint of the two fingers after the rotation.
             SKMatrix.PostConcat(ref manipulationMatrix, SKMatrix.MakeTranslation(newCenter.X - oldCenter.X, newCenter.Y - oldCenter.Y));
             // Scale the matrix
-            var diff = Magnitude(newVector) / Magnitude(oldVector);
+            var zoom = Magnitude(newVector) / Magnitude(oldVector);
             // A zero-length old vector gives an infinite or NaN ratio, and the scale step is then
             // skipped.
-            if (!float.IsNaN(diff) && !float.IsInfinity(diff))
+            if (!float.IsNaN(zoom) && !float.IsInfinity(zoom))
             {
-                SKMatrix.PostConcat(ref manipulationMatrix, SKMatrix.MakeScale(diff, diff, newCenter.X, newCenter.Y));
+                SKMatrix.PostConcat(ref manipulationMatrix, SKMatrix.MakeScale(zoom, zoom, newCenter.X, newCenter.Y));
             }
 
             return new ManipulationResult(manipulationMatrix, angle);

@@ -106,7 +106,7 @@ namespace SolbeRia.Annotations.Helpers
 				var outerRadius = 30 * StyleParameters.Density;
 
 				SKPoint center = new SKPoint(0, 0);
-				Vector farpoint = new Vector(0, -armLength);
+				Vector toppoint = new Vector(0, -armLength);
 				Vector rightpoint = new Vector(armLength, 0);
 				Vector bottompoint = new Vector(0, armLength);
 				Vector leftpoint = new Vector(-armLength, 0);
@@ -115,15 +115,15 @@ namespace SolbeRia.Annotations.Helpers
 				float outLength = 5 * StyleParameters.Density;
 				// Unit vector pointing up; cross is its perpendicular. Both set the arrowhead
 				// direction for the arms, which lie along the axes.
-				Vector up = farpoint / farpoint.Length();
+				Vector up = toppoint / toppoint.Length();
 				Vector cross = new Vector(-up.Y, up.X);
 
-				var upLeft = farpoint - up * followingLength - cross * outLength;
-				var upRight = farpoint - up * followingLength + cross * outLength;
+				var upLeft = toppoint - up * followingLength - cross * outLength;
+				var upRight = toppoint - up * followingLength + cross * outLength;
 				toReturn.MoveTo(center);
-				toReturn.LineTo(farpoint.ToSKPoint());
+				toReturn.LineTo(toppoint.ToSKPoint());
 				toReturn.LineTo(upLeft.ToSKPoint());
-				toReturn.MoveTo(farpoint.ToSKPoint());
+				toReturn.MoveTo(toppoint.ToSKPoint());
 				toReturn.LineTo(upRight.ToSKPoint());
 
 				// The right arm's head runs along the x axis, so the roles of up and cross swap
@@ -162,15 +162,15 @@ namespace SolbeRia.Annotations.Helpers
 					// Coordinate of the 45-degree point on the circle: outerRadius * sqrt(2) / 2,
 					// about 21.2 at density 1 with radius 30.
 					var arrowCenter = (float)(Math.Sqrt(2) / 2) * outerRadius;
-					var topLeft = new Vector(arrowCenter - 1 * StyleParameters.Density, arrowCenter);
+					var topArrowEnd = new Vector(arrowCenter - 1 * StyleParameters.Density, arrowCenter);
 					var topMed = new Vector(arrowCenter * 2, 0);
 					// Only the head is drawn (drawLine false); topMed serves just to give the head
 					// its direction.
-					DrawArrowOnPath(toReturn, followingLength, outLength, topMed.ToSKPoint(), topLeft.ToSKPoint(), false);
+					DrawArrowOnPath(toReturn, followingLength, outLength, topMed.ToSKPoint(), topArrowEnd.ToSKPoint(), false);
 
-					var bottomLeft_ = new Vector(-arrowCenter + 1 * StyleParameters.Density, -arrowCenter);
+					var bottomArrowEnd = new Vector(-arrowCenter + 1 * StyleParameters.Density, -arrowCenter);
 					var bottomMed = new Vector(-arrowCenter * 2, 0);
-					DrawArrowOnPath(toReturn, followingLength, outLength, bottomMed.ToSKPoint(), bottomLeft_.ToSKPoint(), false);
+					DrawArrowOnPath(toReturn, followingLength, outLength, bottomMed.ToSKPoint(), bottomArrowEnd.ToSKPoint(), false);
 
 					ArrowsPath = toReturn;
 				}
@@ -251,7 +251,7 @@ namespace SolbeRia.Annotations.Helpers
 				textPaint.MeasureText(text);
 
 				textPaint.TextSize *= horizontalRatio;
-				using (var newCanvas = new SKAutoCanvasRestore(canvas))
+				using (var canvasRestore = new SKAutoCanvasRestore(canvas))
 				{
 					// Rotation is about the centre of the text bounds, and SKAutoCanvasRestore
 					// undoes it after each text item.

@@ -159,32 +159,32 @@ namespace SolbeRia.Annotations.Helpers
 				measureTextX -= paint.TextAlign == SKTextAlign.Left ? virtualWidth / 2 : 0;
 
 				// Baseline sits a quarter of the text size above the bottom of each line slot.
-				var skMeasureTextX = textY - paint.TextSize / 4;
-				var finalWidth = measureTextX - paint.TextSize / 20;
+				var baselineY = textY - paint.TextSize / 4;
+				var textX = measureTextX - paint.TextSize / 20;
 				if (virtualPath)
 				{
-					using var path = string.IsNullOrEmpty(t.Value) ? null : borderPaint.GetTextPath(t.Value, finalWidth, skMeasureTextX);
+					using var path = string.IsNullOrEmpty(t.Value) ? null : borderPaint.GetTextPath(t.Value, textX, baselineY);
 					if (path != null)
 						textPath.AddPath(path);
 					else
-						textPath.MoveTo(measureTextX, skMeasureTextX);
+						textPath.MoveTo(measureTextX, baselineY);
 					continue;
 				}
 
-				canvas.DrawText(t.Value, finalWidth, skMeasureTextX, insidePaint);
-				canvas.DrawText(t.Value, finalWidth, skMeasureTextX, borderPaint);
+				canvas.DrawText(t.Value, textX, baselineY, insidePaint);
+				canvas.DrawText(t.Value, textX, baselineY, borderPaint);
 
 				if (!string.IsNullOrEmpty(t.Value))
 				{
 					// Outside layout mode, the returned path holds only the last non-empty line.
 					textPath.Dispose();
-					textPath = borderPaint.GetTextPath(t.Value, finalWidth, skMeasureTextX);
+					textPath = borderPaint.GetTextPath(t.Value, textX, baselineY);
 					var textBounds = textPath.Bounds;
 					if (isUnderlined)
 					{
 						insidePaint.GetFontMetrics(out var metrics);
-						var offsetUnderline = (underlinePaint.StrokeWidth/1);
-						canvas.DrawLine(textBounds.Left, skMeasureTextX + offsetUnderline, textBounds.Right, skMeasureTextX + offsetUnderline, underlinePaint);
+						var offsetUnderline = underlinePaint.StrokeWidth;
+						canvas.DrawLine(textBounds.Left, baselineY + offsetUnderline, textBounds.Right, baselineY + offsetUnderline, underlinePaint);
 					}
 				}
 			}
