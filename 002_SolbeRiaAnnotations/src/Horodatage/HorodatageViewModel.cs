@@ -228,10 +228,10 @@ namespace SolbeRia.Annotations.Horodatage
                             var horodatageWidthSize = _rect.Width / image.Width;
                             paint.TextSize = fontResizeW * horodatageWidthSize * _textSizeScale;
 
-                            using (var path2 = GetTextPath(paint.TextSize, true))
+                            using (var widthPath = GetTextPath(paint.TextSize, true))
                             {
-                                path2.GetBounds(out var bounds2);
-                                TextPathContainerHelper.DrawText(canvas, _text, bounds2, paint, 0, SKColors.Black, SKColors.White, null, false, false);
+                                widthPath.GetBounds(out var widthBounds);
+                                TextPathContainerHelper.DrawText(canvas, _text, widthBounds, paint, 0, SKColors.Black, SKColors.White, null, false, false);
                             }
                         }
                         else

@@ -83,14 +83,12 @@ namespace SolbeRia.Annotations.Style
         {
             get
             {
-                var tpy = new ClonedSKPaint(BasePaint)
+                return new ClonedSKPaint(BasePaint)
                 {
                     Style = SKPaintStyle.Fill,
                     Color = SKColors.Red,
                     TextAlign = SKTextAlign.Left,
                 };
-
-                return tpy;
             }
         }
 

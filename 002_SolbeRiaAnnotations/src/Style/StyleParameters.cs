@@ -13,9 +13,9 @@ namespace SolbeRia.Annotations.Style
 
         public float Maximum { get; set; }
 
-        public StyleParameterBounds(float mininum, float maximum)
+        public StyleParameterBounds(float minimum, float maximum)
         {
-            Minimum = mininum;
+            Minimum = minimum;
             Maximum = maximum;
         }
 

@@ -294,7 +294,7 @@ namespace SolbeRia.Annotations.Style
         /// </summary>
         public virtual void SelectColors(SKColor? internalColor = null, SKColor? externalColor = null, SKColor? globalColor = null, SKColor? backgroundColor = null)
         {
-            var previousOldInternalColor = CurrentInternalColor;
+            var previousInternalColor = CurrentInternalColor;
             var previousExternalColor = CurrentExternalColor;
             var previousGlobalColor = CurrentGlobalColor;
             var previousBackgroundColor = CurrentTextBackgroundColor;
@@ -349,7 +349,7 @@ namespace SolbeRia.Annotations.Style
 
             // Accumulates with |= so one manual change keeps per-tool defaults from overwriting
             // the user's colours for the rest of this instance's life.
-            _colorsHaveBeenChangedManually |= previousOldInternalColor != CurrentInternalColor || previousExternalColor != CurrentExternalColor || previousGlobalColor != CurrentGlobalColor || previousBackgroundColor != CurrentTextBackgroundColor;
+            _colorsHaveBeenChangedManually |= previousInternalColor != CurrentInternalColor || previousExternalColor != CurrentExternalColor || previousGlobalColor != CurrentGlobalColor || previousBackgroundColor != CurrentTextBackgroundColor;
         }
 
 

@@ -67,13 +67,12 @@ namespace SolbeRia.Annotations.Tools
                 int indexPivotPoint = touchTab[0].NewPoint == touchTab[0].PreviousPoint ? 0 : 1;
                 rotatePivotPoint = touchTab[indexPivotPoint].NewPoint;
 
-                ManipulationResult productMatrix;
                 // The moving finger's old and new positions drive the zoom around the pivot; false
                 // leaves out the rotation, so the picture is never turned.
-                productMatrix = ManipulationHelper.TwoFingerManipulate(touchTab[1 - indexPivotPoint].PreviousPoint, touchTab[1 - indexPivotPoint].NewPoint, rotatePivotPoint, false);
+                ManipulationResult manipulation = ManipulationHelper.TwoFingerManipulate(touchTab[1 - indexPivotPoint].PreviousPoint, touchTab[1 - indexPivotPoint].NewPoint, rotatePivotPoint, false);
 
-                globalMatrixSimulated = productMatrix.Matrix;
-                _currentAngle += productMatrix.Angle;
+                globalMatrixSimulated = manipulation.Matrix;
+                _currentAngle += manipulation.Angle;
                 // Keeps the accumulated angle within one turn, for example 7 radians becomes about
                 // 0.717.
                 _currentAngle %= (float)(Math.PI * 2);

@@ -471,11 +471,9 @@ namespace SolbeRia.Annotations.Tools
                     for (int i = 0; i < mappedPoints.Count; i++)
                     {
                         SKPoint diffPoint = location - mappedPoints[i];
-                        // Despite the name this is a plain radius compared with an unsquared
-                        // distance.
-                        float radiusSquared = PathContainerHelper.GetCornerLengthFromRect(GetRectForManipulation()) * RadiusRatio;
+                        float radius = PathContainerHelper.GetCornerLengthFromRect(GetRectForManipulation()) * RadiusRatio;
 
-                        if ((float)Math.Sqrt((diffPoint.X * diffPoint.X) + (diffPoint.Y * diffPoint.Y)) < radiusSquared)
+                        if ((float)Math.Sqrt((diffPoint.X * diffPoint.X) + (diffPoint.Y * diffPoint.Y)) < radius)
                         {
                             // Index 0 is the start point and 1 the end point, matching the Dot
                             // enum order.
@@ -497,9 +495,9 @@ namespace SolbeRia.Annotations.Tools
                     for (int i = 0; i < rectPoints.Count; i++)
                     {
                         SKPoint diffPoint = location - rectPoints[i];
-                        float radiusSquared = PathContainerHelper.GetCornerLengthFromRect(GetRectForManipulation()) * RadiusRatio;
+                        float radius = PathContainerHelper.GetCornerLengthFromRect(GetRectForManipulation()) * RadiusRatio;
 
-                        if ((float)Math.Sqrt((diffPoint.X * diffPoint.X) + (diffPoint.Y * diffPoint.Y)) < radiusSquared)
+                        if ((float)Math.Sqrt((diffPoint.X * diffPoint.X) + (diffPoint.Y * diffPoint.Y)) < radius)
                         {
                             _movingCorner = (Corner)i;
                             return true;

@@ -54,7 +54,7 @@ namespace SolbeRia.Annotations.Tools
         {
             // Copies the last position before overwriting it, so PreviousPoint to NewPoint is
             // always the latest step.
-            PreviousPoint = new SKPoint(NewPoint.X, NewPoint.Y);
+            PreviousPoint = NewPoint;
             NewPoint = point;
         }
     }
