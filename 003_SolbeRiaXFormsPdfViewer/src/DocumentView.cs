@@ -370,27 +370,27 @@ namespace SolbeRia.XForms.PdfViewer
                 return;
             }
 
-            DocumentView _this = bindable as DocumentView;
+            DocumentView docView = bindable as DocumentView;
 
             // Without a handler nothing is loaded here; OnHandlerChange loads the current Source
             // once a handler is assigned.
-            if (_this.Handler == null)
+            if (docView.Handler == null)
             {
                 return;
             }
 
             // Source and handler changes share one token source, so either one cancels a load
             // still running from the other.
-            if (_this._tokenSource != null)
+            if (docView._tokenSource != null)
             {
-                _this._tokenSource.Cancel();
-                _this._tokenSource.Dispose();
+                docView._tokenSource.Cancel();
+                docView._tokenSource.Dispose();
             }
 
-            _this._tokenSource = new CancellationTokenSource();
-            CancellationToken token = _this._tokenSource.Token;
+            docView._tokenSource = new CancellationTokenSource();
+            CancellationToken token = docView._tokenSource.Token;
 
-            await _this.Handler.UnloadDocAsync();
+            await docView.Handler.UnloadDocAsync();
 
             // If a newer source or handler change cancelled this token during the unload, stop
             // before loading the outdated stream.
@@ -406,11 +406,11 @@ namespace SolbeRia.XForms.PdfViewer
                 Stream stream = newValue as Stream;
                 if (stream != null)
                 {
-                    _this.LastError = await _this.Handler.LoadDocAsync(stream, token);
+                    docView.LastError = await docView.Handler.LoadDocAsync(stream, token);
                 }
             }
 
-            _this.NotifyDocumentSourceChanged();
+            docView.NotifyDocumentSourceChanged();
         }
 
         protected CancellationTokenSource _tokenSource;
@@ -619,9 +619,9 @@ namespace SolbeRia.XForms.PdfViewer
             // larger magnitude for negative values.
             if (vy >= -1 && vy <= 1)
             {
-                double tmpYView = pageSize.Height * vy / this.Handler.GetPDFScale();
-                double tmpYReference = pageSize.Width * vy / this.Handler.GetPDFScale();
-                valY = Math.Min(tmpYView, tmpYReference);
+                double heightOffset = pageSize.Height * vy / this.Handler.GetPDFScale();
+                double widthOffset = pageSize.Width * vy / this.Handler.GetPDFScale();
+                valY = Math.Min(heightOffset, widthOffset);
             }
 
             this.CurrentReferencePoint = new Point(this.CurrentReferencePoint.X, this.CurrentReferencePoint.Y + valY);
@@ -635,10 +635,10 @@ namespace SolbeRia.XForms.PdfViewer
             // Same rule as TranslateYView, with the smaller of the two offsets taken.
             if (vx >= -1 && vx <= 1)
             {
-                double tmpXReference = pageSize.Width * vx / this.Handler.GetPDFScale();
-                double tmpXView = pageSize.Height * vx / this.Handler.GetPDFScale();
+                double widthOffset = pageSize.Width * vx / this.Handler.GetPDFScale();
+                double heightOffset = pageSize.Height * vx / this.Handler.GetPDFScale();
 
-                valX = Math.Min(tmpXReference, tmpXView);
+                valX = Math.Min(widthOffset, heightOffset);
             }
 
             this.CurrentReferencePoint = new Point(this.CurrentReferencePoint.X + valX, this.CurrentReferencePoint.Y);

@@ -60,14 +60,14 @@ namespace SolbeRia.XForms.PdfViewer
         public Point TransformToDocumentPosition(double screenX, double screenY)
         {
             Size pdfSize = GetCurrentPdfSize();
-            Point referencePointCu = GetCurrentReferencePoint();
+            Point referencePoint = GetCurrentReferencePoint();
 
             Point result = Point.Zero;
             // A zero width or height returns (0,0) instead of dividing by zero.
             if (pdfSize.Width != 0 && pdfSize.Height != 0)
             {
-                result.X = (screenX + referencePointCu.X) / (pdfSize.Width);
-                result.Y = (screenY + referencePointCu.Y) / (pdfSize.Height);
+                result.X = (screenX + referencePoint.X) / (pdfSize.Width);
+                result.Y = (screenY + referencePoint.Y) / (pdfSize.Height);
             }
 
             return result;

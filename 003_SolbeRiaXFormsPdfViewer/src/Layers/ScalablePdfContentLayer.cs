@@ -56,7 +56,7 @@ namespace SolbeRia.XForms.PdfViewer.Layers
 
         public override void OnParentSizeChanged()
         {
-            base.OnSourceChanged();
+            base.OnParentSizeChanged();
             _isSizeInitialized = false;
         }
     }
