@@ -431,12 +431,8 @@ namespace SolbeRia.Annotations.Tools
             if (saveOriginal || _originalPath == null)
             {
                 SetOriginal(path);
-                path.Dispose();
             }
-            else
-            {
-                path.Dispose();
-            }
+            path.Dispose();
         }
 
         public void SetOriginal(SKPath path)
