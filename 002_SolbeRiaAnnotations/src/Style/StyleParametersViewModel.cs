@@ -458,15 +458,13 @@ namespace SolbeRia.Annotations.Style
         {
             ParametersDisplayed = !ParametersDisplayed && !forceClosure;
 
-            var selectedPath = _annotationsVM.SelectedPath;
-
             if (ParametersDisplayed)
             {
                 // Pending pencil paths are drawn first, which can change the selection, so the
-                // selected path is read again afterwards.
+                // selected path is read afterwards.
                 _annotationsVM.DrawCurrentPencilPaths();
 
-                selectedPath = _annotationsVM.SelectedPath;
+                var selectedPath = _annotationsVM.SelectedPath;
                 if (selectedPath != null)
                 {
                     // Snapshots the shape's style when the panel opens so changes made while it is
