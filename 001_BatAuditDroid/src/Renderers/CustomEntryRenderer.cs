@@ -50,7 +50,7 @@ namespace BatAudit.Droid.Renderers
                 // gated.
                 if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.M)
                 {
-                    Control.ScrollChange += new System.EventHandler<Android.Views.View.ScrollChangeEventArgs>(_controlScrolledHandler.Handler);
+                    Control.ScrollChange += _controlScrolledHandler.Handler;
                 }
             }
         }

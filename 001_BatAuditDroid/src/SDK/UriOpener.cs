@@ -23,15 +23,15 @@ namespace BatAudit.Droid.SDK
             {
                 // The market scheme needs a store app; NewTask is needed to start from the
                 // application context.
-                var uri = new Intent(Intent.ActionView, Uri.Parse("market://details?id=" + package));
-                uri.AddFlags(ActivityFlags.NewTask);
-                AApp.Application.Context.StartActivity(uri);
+                var intent = new Intent(Intent.ActionView, Uri.Parse("market://details?id=" + package));
+                intent.AddFlags(ActivityFlags.NewTask);
+                AApp.Application.Context.StartActivity(intent);
             }
             catch (ActivityNotFoundException)
             {
-                var uri = new Intent(Intent.ActionView, Uri.Parse("http://play.google.com/store/apps/details?id=" + package));
-                uri.AddFlags(ActivityFlags.NewTask);
-                AApp.Application.Context.StartActivity(uri);
+                var intent = new Intent(Intent.ActionView, Uri.Parse("http://play.google.com/store/apps/details?id=" + package));
+                intent.AddFlags(ActivityFlags.NewTask);
+                AApp.Application.Context.StartActivity(intent);
             }
             catch (Exception)
             {
