@@ -53,21 +53,21 @@ namespace SolbeRia.Annotations.CropRotate
 
 			// Scales the fractions to bitmap pixels. Example: drawn width 500, crop left 100 and
 			// image width 2000 gives a ratio of 0.2 and a pixel left of 400.
-			SKRect destRectCrop = new SKRect(image.Width * leftRatio, image.Height * topRatio, image.Width * rightRatio, image.Height * bottomRatio);
+			SKRect imageCropRect = new SKRect(image.Width * leftRatio, image.Height * topRatio, image.Width * rightRatio, image.Height * bottomRatio);
 
 			// The size is truncated to whole pixels, so a crop narrower than one pixel gives a
 			// zero-width bitmap.
-			SKBitmap newbitmap = new SKBitmap((int)destRectCrop.Width, (int)destRectCrop.Height);
+			SKBitmap newbitmap = new SKBitmap((int)imageCropRect.Width, (int)imageCropRect.Height);
 
-			SKRect croppedImageSrcRect = new SKRect(
+			SKRect croppedImageRect = new SKRect(
 				0,
 				0,
-				destRectCrop.Width,
-				destRectCrop.Height);
+				imageCropRect.Width,
+				imageCropRect.Height);
 
 			using (SKCanvas croppingCanvas = new SKCanvas(newbitmap))
 			{
-				croppingCanvas.DrawBitmap(image, destRectCrop, croppedImageSrcRect);
+				croppingCanvas.DrawBitmap(image, imageCropRect, croppedImageRect);
 			}
 
 			return newbitmap;

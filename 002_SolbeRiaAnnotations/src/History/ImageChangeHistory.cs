@@ -17,7 +17,7 @@ namespace SolbeRia.Annotations.History
             public float StrokeSize { get; set; }
         }
 
-        private readonly Dictionary<int, ImageChangeInfo> _previousMatrix;
+        private readonly Dictionary<int, ImageChangeInfo> _previousInfos;
 
         private readonly SKBitmap _previousImage;
 
@@ -25,12 +25,12 @@ namespace SolbeRia.Annotations.History
         {
             // Copied so that later edits to the live bitmap do not change the snapshot.
             _previousImage = image.Copy();
-            _previousMatrix = new Dictionary<int, ImageChangeInfo>();
+            _previousInfos = new Dictionary<int, ImageChangeInfo>();
 
             foreach (var p in paths)
             {
                 // Dictionary.Add throws if two paths share an Id, so Ids must be unique.
-                _previousMatrix.Add(
+                _previousInfos.Add(
                     p.Id,
                     new ImageChangeInfo
                     {
@@ -47,9 +47,9 @@ namespace SolbeRia.Annotations.History
             foreach (var p in currentPaths)
             {
                 // Paths created after the snapshot have no entry and are left unchanged.
-                if (_previousMatrix.ContainsKey(p.Id))
+                if (_previousInfos.ContainsKey(p.Id))
                 {
-                    var pInfo = _previousMatrix[p.Id];
+                    var pInfo = _previousInfos[p.Id];
                     p.SetMatrix(pInfo.Matrix);
                     p.StrokeSize = pInfo.StrokeSize;
                 }

@@ -90,8 +90,8 @@ namespace SolbeRia.Annotations.Tools
 
         public override bool CanBeErased(SKPoint point, SKPoint previousPoint)
         {
-            // Erase tests the last drawn text outline, not the diagonal; before the first draw
-            // with an angle it is null.
+            // Erase tests the last drawn text outline, not the diagonal; before the first draw it
+            // is null.
             return base.CanPathBeErased(_drawnPath, point, previousPoint);
         }
     }
