@@ -72,7 +72,7 @@ namespace BatAudit.Droid.Renderers
             });
             _dialog = builder.Create();
 
-            _dialog!.DismissEvent += (sendr, args) =>
+            _dialog!.DismissEvent += (s, a) =>
             {
             };
             _dialog.Show();
