@@ -328,13 +328,13 @@ namespace SolbeRia.Annotations.CropRotate
 						(int)_cropRotateDrawingRect.Bottom);
 
 					//clip region
-					using (var margeRegion = new SKRegion())
+					using (var fullRegion = new SKRegion())
 					{
 						//set full rect area
-						margeRegion.SetRect(rectI);
+						fullRegion.SetRect(rectI);
 
-						using (var fillRegion = new SKRegion(margeRegion))
-						using (var cropRegion = new SKRegion(margeRegion))
+						using (var fillRegion = new SKRegion(fullRegion))
+						using (var cropRegion = new SKRegion(fullRegion))
 						{
 							//set region to fill from drawing rect
 							using (var path = new SKPath())
